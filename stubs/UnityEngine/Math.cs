@@ -14,6 +14,11 @@ namespace UnityEngine
             this.x = x;
             this.y = y;
         }
+
+        public override string ToString()
+        {
+            return string.Format(CultureInfo.InvariantCulture, "({0}, {1})", x, y);
+        }
     }
 
     public struct Vector3
