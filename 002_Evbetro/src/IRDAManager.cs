@@ -9,7 +9,6 @@ using Evbetro.Data;
 using Evbetro.IrdaApi;
 using Evbetro.IrdaApi.Data;
 using I2.Loc;
-using LogbookData;
 using UnityEngine;
 using UnityEngine.UI;
 using Timer = System.Timers.Timer;

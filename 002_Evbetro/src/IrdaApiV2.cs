@@ -71,7 +71,7 @@ public  class IrdaApiV2 : IrdaApiBase
 		List<byte> payload = new List<byte> (BitConverter.GetBytes (id));
 		// Command 34 asks the device for one logbook. The free, gauge and scuba downloads all send
 		// the same command and differ only in how the reply is split.
-		yield return sendMinProtCommand(34, payload, this.TIMEOUT_MIN_PROT);
+		yield return sendMinProtCommand(34, payload, TIMEOUT_MIN_PROT);
 		
 		// Only the "TimeoutException" message is rethrown; an exception with any other message
 		// ends the coroutine without yielding a result.
@@ -88,7 +88,7 @@ public  class IrdaApiV2 : IrdaApiBase
 			// reply ends the download as a generic error.
 			if (base.minProtCommandReceive == 33) {
 				if(Globals.isDebug) Debug.Log("ACK ricevuto");
-				yield return receiveXModemData(this.TIMEOUT_XMODEM);
+				yield return receiveXModemData(TIMEOUT_XMODEM);
 
 				if (CoRoutine.ReturnVal is Exception) {
 					Exception e = ((Exception)CoRoutine.ReturnVal);
@@ -161,7 +161,7 @@ public  class IrdaApiV2 : IrdaApiBase
 			yield break;
 		}
 		List<byte> payload = new List<byte> (BitConverter.GetBytes (id));
-		yield return sendMinProtCommand(34, payload, this.TIMEOUT_MIN_PROT);
+		yield return sendMinProtCommand(34, payload, TIMEOUT_MIN_PROT);
 
 		if (CoRoutine.ReturnVal is Exception) {
 			Exception e = ((Exception)CoRoutine.ReturnVal);
@@ -174,7 +174,7 @@ public  class IrdaApiV2 : IrdaApiBase
 		{
 			if (base.minProtCommandReceive == 33) {
 				if(Globals.isDebug) Debug.Log("ACK ricevuto");
-				yield return receiveXModemData(this.TIMEOUT_XMODEM);
+				yield return receiveXModemData(TIMEOUT_XMODEM);
 
 				if (CoRoutine.ReturnVal is Exception) {
 					Exception e = ((Exception)CoRoutine.ReturnVal);
@@ -248,7 +248,7 @@ public  class IrdaApiV2 : IrdaApiBase
         }
 		
 		List<byte> payload = new List<byte> (BitConverter.GetBytes (id));
-		yield return sendMinProtCommand(34, payload, this.TIMEOUT_MIN_PROT);
+		yield return sendMinProtCommand(34, payload, TIMEOUT_MIN_PROT);
 
 		if (CoRoutine.ReturnVal is Exception) {
 			Exception e = ((Exception)CoRoutine.ReturnVal);
@@ -261,7 +261,7 @@ public  class IrdaApiV2 : IrdaApiBase
 		{
 			if (base.minProtCommandReceive == 33) {
 				if(Globals.isDebug) Debug.Log("ACK ricevuto");
-				yield return receiveXModemData(this.TIMEOUT_XMODEM);
+				yield return receiveXModemData(TIMEOUT_XMODEM);
 
 				if (CoRoutine.ReturnVal is Exception) {
 					Exception e = ((Exception)CoRoutine.ReturnVal);

@@ -98,9 +98,6 @@ namespace UnityEngine
             while (!quit)
             {
                 long frameStart = clock.ElapsedMilliseconds;
-                RunCommands();
-                if (quit)
-                    break;
                 while (pendingStart.Any(m => m.gameObject.activeInHierarchy))
                 {
                     MonoBehaviour mb = pendingStart.First(m => m.gameObject.activeInHierarchy);
@@ -108,6 +105,9 @@ namespace UnityEngine
                     mb.started = true;
                     Call(mb, "Start");
                 }
+                RunCommands();
+                if (quit)
+                    break;
                 foreach (GameObject go in objects.ToArray())
                     foreach (MonoBehaviour mb in go.components.OfType<MonoBehaviour>().ToArray())
                         if (mb.started && go.activeInHierarchy && !go.destroyed)

@@ -135,16 +135,16 @@ namespace UnityEngine.UI
             public string text;
         }
 
-        // A new value is clamped to the options and, when it changed, reported to the listeners.
+        // As Unity: a value other than the current one (with options) is clamped to the options and
+        // reported to the listeners.
         public int value
         {
             get { return _value; }
             set
             {
-                int clamped = System.Math.Max(0, System.Math.Min(value, options.Count - 1));
-                if (clamped == _value)
+                if (value == _value || options.Count == 0)
                     return;
-                _value = clamped;
+                _value = System.Math.Max(0, System.Math.Min(value, options.Count - 1));
                 onValueChanged.Invoke(_value);
             }
         }

@@ -217,5 +217,12 @@ namespace Evbetro
         };
 
         public static int PollingCounter = 0; // polling dell'acquisizione device sul server secondario
+
+        public enum ApiVersionSupportedType
+        {
+            VERSIONE_API_0 = 0,
+            VERSIONE_API_1 = 1,
+            VERSIONE_API_2 = 2
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using Evbetro.Algo.Converter;
 using Evbetro.Data;
 
 namespace Evbetro.Converter

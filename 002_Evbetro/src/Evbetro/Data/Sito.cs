@@ -1,7 +1,6 @@
 using System;
 using Dalsavex;
 using Dalsavex.Data;
-using DAN;
 
 namespace Evbetro.Data {
     /// <summary>

@@ -1,11 +1,9 @@
 using Evbetro.Data;
 using Evbetro.IrdaApi.Data;
 using Evbetro.IrdaApi.Extension;
-using Evbetro.IrdaApi.Helpers;
 using Evbetro.IrdaApi.Interface;
 using Evbetro.IrdaApi.MinProt;
 using Evbetro.IrdaApi.XModem;
-using SQLite4Unity3d;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+using Evbetro.Algo.Converter;
 using Evbetro.Converter;
 using Evbetro.Data;
 using System;

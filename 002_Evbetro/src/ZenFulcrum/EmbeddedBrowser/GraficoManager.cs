@@ -677,8 +677,7 @@ namespace ZenFulcrum.EmbeddedBrowser
                     Gas_2.GetComponent<Text>().text += " - " + _MixPPO2Max[1].ToString() + " PPO2";
                 }
                 SafetyFactor.GetComponent<Text>().text = Enum.GetName(typeof(LvlSafetyFactor), int.Parse(_drHeader["LvlSafetyFactor"].ToString()));
-                // The altitude name is looked up in the LvlSafetyFactor enum, not LvlAltitude.
-                Altitudine.GetComponent<Text>().text = Enum.GetName(typeof(LvlSafetyFactor), int.Parse(_drHeader["LvlAltitudine"].ToString()));
+                Altitudine.GetComponent<Text>().text = Enum.GetName(typeof(LvlAltitude), int.Parse(_drHeader["LvlAltitudine"].ToString()));
             }
             TestoNote.GetComponent<InputField>().text = _drHeader["Note"].ToString();
 
@@ -1067,7 +1066,7 @@ namespace ZenFulcrum.EmbeddedBrowser
 
                 AlgoSetup setup = new AlgoSetup()
                 {
-                    UmSystem = Evbetro.Globals.ApplicationPreference.mnUM == 0 ? AlgoUmSystemType.Metric : AlgoUmSystemType.Imperial,
+                    UmSystem = Evbetro.Globals.ApplicationPreference.mnUM == 0 ? AlgoUmSystemType.MetricSystem : AlgoUmSystemType.ImperialSystem,
                     Altitude = (LvlAltitude)dive.mnLvlAltitudine,
                     SafetyFactor = (LvlSafetyFactor)dive.mnLvlSafetyFactor,
                     DeepStopEnabled = dive.mnDeepStopEnabled == 1 ? true : false,
@@ -1091,7 +1090,7 @@ namespace ZenFulcrum.EmbeddedBrowser
                 AlgoManager algo = new AlgoManager(setup);
                 ScubaSimulatedProfilePointViewModel point;
                 AlgoStatus status = algo.GetStatus();
-                UmSystemType um = Evbetro.Globals.ApplicationPreference.mnUM == 0 ? UmSystemType.Metric : UmSystemType.Imperial;
+                UmSystemType um = Evbetro.Globals.ApplicationPreference.mnUM == 0 ? UmSystemType.MetricSystem : UmSystemType.ImperialSystem;
                 
                 point = new ScubaSimulatedProfilePointViewModel(
                     (int)(float.Parse(this._dtDetails[0]["Depth"].ToString()) * 10),

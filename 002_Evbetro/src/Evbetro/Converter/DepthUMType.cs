@@ -1,0 +1,9 @@
+namespace Evbetro.Converter
+{
+    public enum DepthUMType
+    {
+        DmSw,
+        MtSw,
+        FootSw
+    }
+}

@@ -1,0 +1,8 @@
+namespace Evbetro.Converter
+{
+    public enum TemperatureUMType
+    {
+        Celsius,
+        Fahrenheit
+    }
+}
