@@ -305,6 +305,9 @@ static class Scene
                 }
             }
         }
+        // An InputField shows its text in its child Text.
+        foreach (InputField input in objects.Select(o => o.GetComponent<InputField>()).Where(i => i != null))
+            input.textComponent = objects.Where(o => o.transform.parent == input.transform).Select(o => o.GetComponent<Text>()).FirstOrDefault(t => t != null);
 
         Get("PanelLeft/DropdownDevices").GetComponent<Dropdown>().onValueChanged.AddListener(
             i => Get("PanelLeft/DropdownDevices").GetComponent<DropdownDeviceManager>().DropdownDevicesValueChanged());

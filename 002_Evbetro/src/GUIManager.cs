@@ -4,6 +4,7 @@ using Evbetro;
 using Dalsavex.Data;
 using I2.Loc;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -204,6 +205,7 @@ public class GUIManager : MonoBehaviour {
             {
                 case "btnPuntoImmersione":
                     PnlPuntoImmersione.SetActive(true);
+                    GameObject.Find("Map").GetComponent<OnlineMaps>().RemoveAllMarkers();
                     float lon, lat;
                     if (Globals.LogbookDataSelected != null)
                     {
@@ -215,7 +217,6 @@ public class GUIManager : MonoBehaviour {
                             bool res2 = float.TryParse(Globals.LogbookDataSelected.Latitude, out lat);
                             if (res1 && res2)
                             {
-                                GameObject.Find("Map").GetComponent<OnlineMaps>().RemoveAllMarkers();
                                 GameObject.Find("Map").GetComponent<OnlineMaps>().zoom = 7;
                                 GameObject.Find("Map").GetComponent<OnlineMaps>().position = new Vector2(float.Parse(Globals.LogbookDataSelected.Longitude), float.Parse(Globals.LogbookDataSelected.Latitude));
                                 GameObject.Find("Map").GetComponent<OnlineMaps>().AddMarker(new Vector2(float.Parse(Globals.LogbookDataSelected.Longitude), float.Parse(Globals.LogbookDataSelected.Latitude)), Globals.LogbookDataSelected.NomeSitoImmersione.ToString());
@@ -290,6 +291,9 @@ public class GUIManager : MonoBehaviour {
 
                 break;
             case "PanelImpostaUM":
+
+                break;
+            case "PanelListaLocalita":
 
                 break;
             case "PanelImpostaLingua":
@@ -478,8 +482,9 @@ public class GUIManager : MonoBehaviour {
                 for (int i = 0; i < dataRow.Count; i++)
                 {
                     if (i != 0) dataToBeWrittenOnTheFile.Append(",");
-                    // Every value is written as a JSON string, whatever its column type.
-                    dataToBeWrittenOnTheFile.Append(keys[i].ToString() + ":\"" + values[i].ToString() + "\"");
+                    // Every value is written as a JSON string, whatever its column type: escaped, and
+                    // numbers with a decimal point whatever the culture, so a restore reads them back.
+                    dataToBeWrittenOnTheFile.Append(keys[i].ToString() + ":" + JsonConvert.ToString(Convert.ToString(values[i], CultureInfo.InvariantCulture)));
                 }
                 dataToBeWrittenOnTheFile.Append("}");
                 c++;
@@ -502,7 +507,7 @@ public class GUIManager : MonoBehaviour {
                 for (int i = 0; i < dataRow.Count; i++)
                 {
                     if (i != 0) dataToBeWrittenOnTheFile.Append(",");
-                    dataToBeWrittenOnTheFile.Append(keys[i].ToString() + ":\"" + values[i].ToString() + "\"");
+                    dataToBeWrittenOnTheFile.Append(keys[i].ToString() + ":" + JsonConvert.ToString(Convert.ToString(values[i], CultureInfo.InvariantCulture)));
                 }
                 dataToBeWrittenOnTheFile.Append("}");
                 c++;
@@ -524,7 +529,7 @@ public class GUIManager : MonoBehaviour {
                 for (int i = 0; i < dataRow.Count; i++)
                 {
                     if (i != 0) dataToBeWrittenOnTheFile.Append(",");
-                    dataToBeWrittenOnTheFile.Append(keys[i].ToString() + ":\"" + values[i].ToString() + "\"");
+                    dataToBeWrittenOnTheFile.Append(keys[i].ToString() + ":" + JsonConvert.ToString(Convert.ToString(values[i], CultureInfo.InvariantCulture)));
                 }
                 dataToBeWrittenOnTheFile.Append("}");
                 c++;
@@ -546,7 +551,7 @@ public class GUIManager : MonoBehaviour {
                 for (int i = 0; i < dataRow.Count; i++)
                 {
                     if (i != 0) dataToBeWrittenOnTheFile.Append(",");
-                    dataToBeWrittenOnTheFile.Append(keys[i].ToString() + ":\"" + values[i].ToString() + "\"");
+                    dataToBeWrittenOnTheFile.Append(keys[i].ToString() + ":" + JsonConvert.ToString(Convert.ToString(values[i], CultureInfo.InvariantCulture)));
                 }
                 dataToBeWrittenOnTheFile.Append("}");
                 c++;
@@ -568,7 +573,7 @@ public class GUIManager : MonoBehaviour {
                 for (int i = 0; i < dataRow.Count; i++)
                 {
                     if (i != 0) dataToBeWrittenOnTheFile.Append(",");
-                    dataToBeWrittenOnTheFile.Append(keys[i].ToString() + ":\"" + values[i].ToString() + "\"");
+                    dataToBeWrittenOnTheFile.Append(keys[i].ToString() + ":" + JsonConvert.ToString(Convert.ToString(values[i], CultureInfo.InvariantCulture)));
                 }
                 dataToBeWrittenOnTheFile.Append("}");
                 c++;
@@ -592,7 +597,7 @@ public class GUIManager : MonoBehaviour {
                 for (int i = 0; i < dataRow.Count; i++)
                 {
                     if (i != 0) dataToBeWrittenOnTheFile.Append(",");
-                    dataToBeWrittenOnTheFile.Append(keys[i].ToString() + ":\"" + values[i].ToString() + "\"");
+                    dataToBeWrittenOnTheFile.Append(keys[i].ToString() + ":" + JsonConvert.ToString(Convert.ToString(values[i], CultureInfo.InvariantCulture)));
                 }
                 dataToBeWrittenOnTheFile.Append("}");
                 c++;
@@ -638,7 +643,7 @@ public class GUIManager : MonoBehaviour {
                 for (int i = 0; i < dataRow.Count; i++)
                 {
                     if (i != 0) dataToBeWrittenOnTheFile.Append(",");
-                    dataToBeWrittenOnTheFile.Append(keys[i].ToString() + ":\"" + values[i].ToString() + "\"");
+                    dataToBeWrittenOnTheFile.Append(keys[i].ToString() + ":" + JsonConvert.ToString(Convert.ToString(values[i], CultureInfo.InvariantCulture)));
                 }
                 dataToBeWrittenOnTheFile.Append("}");
                 c++;
@@ -683,7 +688,7 @@ public class GUIManager : MonoBehaviour {
                 for (int i = 0; i < dataRow.Count; i++)
                 {
                     if (i != 0) dataToBeWrittenOnTheFile.Append(",");
-                    dataToBeWrittenOnTheFile.Append(keys[i].ToString() + ":\"" + values[i].ToString() + "\"");
+                    dataToBeWrittenOnTheFile.Append(keys[i].ToString() + ":" + JsonConvert.ToString(Convert.ToString(values[i], CultureInfo.InvariantCulture)));
                 }
                 dataToBeWrittenOnTheFile.Append("}");
                 c++;
@@ -748,14 +753,16 @@ public class GUIManager : MonoBehaviour {
         // Lines are joined with no separator.
         String[] str = File.ReadAllLines(path);
         String json = String.Join(String.Empty, str);
-        JObject obj = JObject.Parse(json);
+        // A file that is not JSON leaves obj null and is reported as a corrupt backup below.
+        JObject obj = null;
+        try { obj = JObject.Parse(json); } catch (JsonReaderException) { }
         // Waits one second before the database is touched.
         yield return new WaitForSeconds(1f);
 
         // The first property serializes as "ConfigEvbetroUCI": [...], with the opening quote at
         // index 0, so the name starts at index 1. A backup is accepted only when ConfigEvbetroUCI
         // is its first key, which is the order DBToJson writes.
-        if (obj.First.ToString().IndexOf("ConfigEvbetroUCI") == 1)
+        if (obj != null && obj.First.ToString().IndexOf("ConfigEvbetroUCI") == 1)
         {
             Globals.Db.Open();
             // Statements are separated by "$$$", the same separator used for the insert batches.

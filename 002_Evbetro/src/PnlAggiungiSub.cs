@@ -13,12 +13,6 @@ public class PnlAggiungiSub : MonoBehaviour
   public GameObject InputFieldDanPass;
   public GUIManager GuiManager;
 
-  private void Start()
-  {
-    // Awake and Start both reset SelectedID to "0", so the panel opens in add mode.
-    GameObject.Find("PanelListaSubacquei/SelectedID").GetComponent<Text>().text = "0";
-  }
-
   private void Awake()
   {
     GameObject.Find("PanelListaSubacquei/SelectedID").GetComponent<Text>().text = "0";

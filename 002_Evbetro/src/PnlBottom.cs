@@ -162,6 +162,7 @@ public class PnlBottom : MonoBehaviour {
             PnlSelezionaSito.SetActive(false);
 
             OnlineMaps api = GameObject.Find("Map").GetComponent<OnlineMaps>();
+            api.RemoveAllMarkers();
             // If either coordinate is blank or fails to parse, the site gets a placeholder marker
             // at (0, 0) instead of its own position.
             if (sito.mslatitudine != String.Empty && sito.mslongitudine != String.Empty)
@@ -175,7 +176,6 @@ public class PnlBottom : MonoBehaviour {
                 bool goodLatitudine = float.TryParse(sito.mslatitudine, out latitudine);
                 if (goodLongitudine && goodLatitudine)
                 {
-                    api.RemoveAllMarkers();
                     api.zoom = 7;
                     // Vector2 takes longitude first (x) and latitude second (y).
                     api.position = new Vector2(float.Parse(sito.mslongitudine), float.Parse(sito.mslatitudine));
@@ -221,9 +221,10 @@ public class PnlBottom : MonoBehaviour {
         }
         if (PnlGenerale.activeInHierarchy) {
             // Date comes from the date calendar and time from the time calendar, e.g. 5 March 2018
-            // and 09:07:03 give "05/03/2018 09:07:03". If neither calendar event has fired, both
-            // are DateTime.MinValue and the result is "01/01/1 00:00:00", since the year is not
-            // padded.
+            // and 09:07:03 give "05/03/2018 09:07:03". Both are read here, as the calendars show the
+            // dive's start when no date or time has been picked.
+            _dataInizio = GameObject.Find("pnlGenerale/DataInizio").GetComponent<Paroxe.SuperCalendar.Calendar>().DateTime;
+            _oraInizio = GameObject.Find("pnlGenerale/OraInizio").GetComponent<Paroxe.SuperCalendar.Calendar>().DateTime;
             pnlGenerale_diveStart = _dataInizio.Day.ToString("00") + "/" + _dataInizio.Month.ToString("00") + "/" + _dataInizio.Year + " " + _oraInizio.Hour.ToString("00") + ":" + _oraInizio.Minute.ToString("00") + ":" + _oraInizio.Second.ToString("00");
         }
         if (PnlNote.activeInHierarchy) {
@@ -271,6 +272,7 @@ public class PnlBottom : MonoBehaviour {
                     if (PnlGenerale.activeInHierarchy) {
                         cdF.msNomeSub = (((object)If_NomeSub.GetComponent<InputField>().text)).ToString();
                         cdF.msDiveStart = ((object)pnlGenerale_diveStart).ToString();
+                        cdF.mnID_Subacqueo = id_sub;
                     }
                     if (PnlNote.activeInHierarchy)
                     {
@@ -309,6 +311,7 @@ public class PnlBottom : MonoBehaviour {
                     if (PnlGenerale.activeInHierarchy) {
                         cdG.msNomeSub = (((object)If_NomeSub.GetComponent<InputField>().text)).ToString();
                         cdG.msDiveStart = ((object)pnlGenerale_diveStart).ToString();
+                        cdG.mnID_Subacqueo = id_sub;
                     }
                         
                     if (PnlNote.activeInHierarchy)
@@ -347,6 +350,7 @@ public class PnlBottom : MonoBehaviour {
                     if (PnlGenerale.activeInHierarchy) {
                         cdS.msNomeSub = (((object)If_NomeSub.GetComponent<InputField>().text)).ToString();
                         cdS.msDiveStart = ((object)pnlGenerale_diveStart).ToString();
+                        cdS.mnID_Subacqueo = id_sub;
                     }
                         
                     if (PnlNote.activeInHierarchy)

@@ -529,7 +529,10 @@ namespace UnityEngine
             List<string> shown = new List<string>();
             shown.Add(name + " active=" + Format(go.activeSelf) + " inHierarchy=" + Format(go.activeInHierarchy));
             foreach (UI.Text c in go.components.OfType<UI.Text>())
+            {
                 shown.Add("Text.text = " + Format(c.text));
+                shown.Add("Text.color = " + (Color32)c.color);
+            }
             foreach (UI.InputField c in go.components.OfType<UI.InputField>())
                 shown.Add("InputField.text = " + Format(c.text));
             foreach (UI.Toggle c in go.components.OfType<UI.Toggle>())

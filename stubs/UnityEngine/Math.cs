@@ -108,6 +108,11 @@ namespace UnityEngine
             this.a = a;
         }
 
+        public override string ToString()
+        {
+            return "RGBA(" + r + ", " + g + ", " + b + ", " + a + ")";
+        }
+
         public static implicit operator Color32(Color c)
         {
             return new Color32(Byte(c.r), Byte(c.g), Byte(c.b), Byte(c.a));

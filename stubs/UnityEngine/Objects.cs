@@ -151,7 +151,8 @@ namespace UnityEngine
         public void SendMessage(string methodName, object value)
         {
             bool received = false;
-            foreach (Component c in components.ToArray())
+            // As Unity: messages are not sent to inactive objects.
+            foreach (Component c in activeInHierarchy ? components.ToArray() : new Component[0])
             {
                 MethodInfo m = Engine.FindMethods(c.GetType(), methodName).FirstOrDefault(x => x.GetParameters().Length <= 1);
                 if (m == null)

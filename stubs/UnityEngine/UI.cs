@@ -115,7 +115,21 @@ namespace UnityEngine.UI
 
     public class InputField : Selectable
     {
-        public string text = "";
+        private string _text = "";
+
+        public Text textComponent;
+
+        // As Unity: setting the text updates the Text that shows it.
+        public string text
+        {
+            get { return _text; }
+            set
+            {
+                _text = value;
+                if (textComponent != null)
+                    textComponent.text = value;
+            }
+        }
     }
 
     public class Toggle : Selectable

@@ -131,7 +131,7 @@ public class DeviceLinkTests
     [Fact]
     public void WithNoInterfaceTheProgramAsksForItAndShowsItAbsent()
     {
-        string output = Evbetro.Tests.PlayerRun.Run(new[] { "wait 2.5", "show StatusText", "show IconaConnessioneKO",
+        string output = Evbetro.Tests.PlayerRun.Run(new[] { "wait 3", "show StatusText", "show IconaConnessioneKO",
             "show IconaConnessioneOK", "show BtnRimozioneSicura" }).Replace("\r", "");
 
         Assert.Contains("StatusText active=true inHierarchy=true\nText.text = Collegare l'interfaccia USB", output);

@@ -39,7 +39,7 @@ namespace Evbetro.Tests
             Assert.DoesNotContain("Exception", output);
 
             // A later start with another system language keeps the saved one (the interface poll shows it).
-            output = PlayerRun.Run(new[] { "wait 2.5", "show StatusText" }, data, "English");
+            output = PlayerRun.Run(new[] { "wait 3", "show StatusText" }, data, "English");
             Assert.Equal(1, StoredLanguage(data));
             Assert.Contains("Text.text = Collegare l'interfaccia USB", output);
         }

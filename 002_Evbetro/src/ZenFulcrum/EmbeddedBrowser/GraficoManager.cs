@@ -524,6 +524,11 @@ namespace ZenFulcrum.EmbeddedBrowser
             if (_zoomLevel <= 1)
             {
                 this._diveCount = this._nTuffi;
+                // A session whose last dip has no surface row after it: that dip ends with the profile.
+                if (this._elencoTuffi[this._nTuffi].mnEndIndex == 0)
+                {
+                    this._elencoTuffi[this._nTuffi].mnEndIndex = this._dtDetails.Rows.Count;
+                }
             }
             // _recordDaVisualizzare counts the points actually charted; the step is computed again
             // from that count because "fillDetails" and "getZoomedDive" turn a chart index back
