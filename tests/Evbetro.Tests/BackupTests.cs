@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Dalsavex.Data;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -23,19 +22,10 @@ namespace Evbetro.Tests
                 .SelectMany(i => new[] { "frames 2", "show StatusText" })).ToArray();
         }
 
-        private static DataTable Query(string data, string sql)
-        {
-            DB db = new DB(Path.Combine(data, "dati.db"));
-            db.Open();
-            DataTable dt = db.GetDataTable(sql);
-            db.Close();
-            return dt;
-        }
-
         // Every row of the backed-up tables, table by table.
         private static List<string> Dump(string data)
         {
-            return Tables.Select(t => t + ": " + string.Join("\n", Query(data, "SELECT * FROM " + t + " ORDER BY ID").Rows
+            return Tables.Select(t => t + ": " + string.Join("\n", PlayerRun.Query(data, "SELECT * FROM " + t + " ORDER BY ID").Rows
                 .Select(r => string.Join("|", r.Values)))).ToList();
         }
 
@@ -50,18 +40,15 @@ namespace Evbetro.Tests
             Assert.Contains("Text.text = Ripristino effettuato", output);
             JObject json = JObject.Parse(File.ReadAllText(backup));
             foreach (string table in Tables)
-                Assert.Equal(((JArray)json[table]).Count, Query(data, "SELECT ID FROM " + table).Rows.Count);
-            Assert.Equal("12345|1|172|Cartesio di Mario", string.Join("|", Query(data,
+                Assert.Equal(((JArray)json[table]).Count, PlayerRun.Query(data, "SELECT ID FROM " + table).Rows.Count);
+            Assert.Equal("12345|1|172|Cartesio di Mario", string.Join("|", PlayerRun.Query(data,
                 "SELECT serial_number, model_type, fw_version, name FROM Device").Rows[0].Values));
-            Assert.Equal("Punta Chiappa|44,3236|Portofino", string.Join("|", Query(data, "SELECT nome_sito, latitudine, nome_localita FROM Siti "
+            Assert.Equal("Punta Chiappa|44,3236|Portofino", string.Join("|", PlayerRun.Query(data, "SELECT nome_sito, latitudine, nome_localita FROM Siti "
                 + "JOIN Localita ON Localita.ID = ID_Localita WHERE Siti.ID = 1").Rows[0].Values));
-            Assert.Equal(39.3, (double)Query(data, "SELECT Depth FROM ScubaProfilePoint WHERE ID = 101").Rows[0]["Depth"]);
+            Assert.Equal(39.3, (double)PlayerRun.Query(data, "SELECT Depth FROM ScubaProfilePoint WHERE ID = 101").Rows[0]["Depth"]);
 
             // An air temperature with decimals and a note with quotes, as the dive panels save them.
-            DB db = new DB(Path.Combine(data, "dati.db"));
-            db.Open();
-            db.ExecuteNonQuery("UPDATE ScubaDive SET AirTemperature = 24.5, Note = 'Vista una \"cernia\"' WHERE ID = 1");
-            db.Close();
+            PlayerRun.Query(data, "UPDATE ScubaDive SET AirTemperature = 24.5, Note = @p0 WHERE ID = 1", "Vista una \"cernia\"");
             List<string> before = Dump(data);
 
             // Backup written; cancelled dialogs and files that are not a backup leave the data and say so.
@@ -83,7 +70,7 @@ namespace Evbetro.Tests
             output = PlayerRun.Run(Restore(copy), other);
             Assert.Contains("Text.text = Ripristino effettuato", output);
             Assert.Equal(before, Dump(other));
-            Assert.Equal(24.5, (double)Query(other, "SELECT AirTemperature FROM ScubaDive WHERE ID = 1").Rows[0]["AirTemperature"]);
+            Assert.Equal(24.5, (double)PlayerRun.Query(other, "SELECT AirTemperature FROM ScubaDive WHERE ID = 1").Rows[0]["AirTemperature"]);
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using Dalsavex.Data;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.Content;
 using PdfSharp.Pdf.Content.Objects;
@@ -20,11 +19,7 @@ namespace Evbetro.Tests
     {
         private static string Row(string data, string sql)
         {
-            DB db = new DB(Path.Combine(data, "dati.db"));
-            db.Open();
-            DataRow row = db.GetDataRow(sql);
-            db.Close();
-            return string.Join("|", row.Values.Select(v => Convert.ToString(v, CultureInfo.InvariantCulture)));
+            return string.Join("|", PlayerRun.Query(data, sql)[0].Values.Select(v => Convert.ToString(v, CultureInfo.InvariantCulture)));
         }
 
         // The texts the PDF's page shows (WinAnsi text operators), one a line.
@@ -38,7 +33,7 @@ namespace Evbetro.Tests
         [Fact]
         public void SaveDataWritesTheOpenPanelsToTheDiveAndTheListShowsIt()
         {
-            string data = LogbookTests.Restored();
+            string data = PlayerRun.Restored();
             string save = "send PanelBottom SaveData";
             string output = PlayerRun.Run(new[] {
                 // Only a diver picked: the dive keeps its start.
@@ -67,7 +62,7 @@ namespace Evbetro.Tests
         [Fact]
         public void TheMapShowsTheDivesOrThePickedSitesMarkerAndSitoNonImpostatoWithoutOne()
         {
-            string data = LogbookTests.Restored();
+            string data = PlayerRun.Restored();
             string map = "show Map", site = "send AppManager SetBottomNavActive btnPuntoImmersione";
             string output = PlayerRun.Run(new[] { "send ScrollerController Select 3", site, map,
                 "send PanelBottom OpenListaSiti", "send PnlSelezionaSito/GrigliaSiti ClickCell 2 0", map, "send PanelBottom SaveData",
@@ -88,12 +83,9 @@ namespace Evbetro.Tests
         [Fact]
         public void PrintWritesTheSelectedDivesReportAndNothingWithoutOne()
         {
-            string data = LogbookTests.Restored();
-            DB db = new DB(Path.Combine(data, "dati.db"));
-            db.Open();
-            db.GetDataTable("UPDATE ScubaDive SET ID_Sito = 1, Weather = 2, Visibility = 1, [Current] = 3, AirTemperature = 24.5, Note = @p0 WHERE ID = 1",
+            string data = PlayerRun.Restored();
+            PlayerRun.Query(data, "UPDATE ScubaDive SET ID_Sito = 1, Weather = 2, Visibility = 1, [Current] = 3, AirTemperature = 24.5, Note = @p0 WHERE ID = 1",
                 "Bella immersione");
-            db.Close();
             string pdf = Path.Combine(data, "pdf");
 
             PlayerRun.Run(new[] { "send BtnStampa print", "wait 1.5" }, data);
@@ -114,7 +106,7 @@ namespace Evbetro.Tests
             string output = PlayerRun.Run(new[] { "send AppManager SetTabActive Tab2", "send AppManager OpenPopup PanelSosteProfonde",
                 "show PanelSosteProfonde", "mouse 10 10", "send PanelBkg2 OnPointerDown", "mouse 130 -30", "frames 2", "show PanelBkg2",
                 "send PanelBkg2 OnPointerUp", "mouse 500 500", "frames 2", "send BtnSalvaSosteProfonde saveData", "show PanelSosteProfonde",
-                "show PanelConferma", "show PanelBkg1", "show PanelBkg2" }, LogbookTests.Restored()).Replace("\r", "");
+                "show PanelConferma", "show PanelBkg1", "show PanelBkg2" }, PlayerRun.Restored()).Replace("\r", "");
 
             Assert.DoesNotContain("Exception", output);
             foreach (string shown in new[] { "PanelSosteProfonde active=true", "PanelBkg2 active=true inHierarchy=true\nTransform.position = (120.0, -40.0, 0.0)",

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Dalsavex.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -15,28 +14,6 @@ namespace Evbetro.Tests
     /// </summary>
     public class LogbookTests
     {
-        /// <summary>
-        /// A fresh data folder with the test backup restored through the program.
-        /// </summary>
-        internal static string Restored()
-        {
-            string data = PlayerRun.NewDataFolder();
-            PlayerRun.Run(new[] { "send AppManager Restore", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "backup.json"), "wait 3" }, data);
-            return data;
-        }
-
-        // Each part must be found after the one before it.
-        private static void InOrder(string output, params string[] parts)
-        {
-            int at = 0;
-            foreach (string part in parts)
-            {
-                int found = output.IndexOf(part, at, StringComparison.Ordinal);
-                Assert.True(found >= 0, "not found in order: " + part);
-                at = found + part.Length;
-            }
-        }
-
         private static string Label(string name, string text)
         {
             return name + " active=true inHierarchy=true\nText.text = " + text;
@@ -60,16 +37,13 @@ namespace Evbetro.Tests
         [Fact]
         public void TheListShowsTheChosenDevicesDivesTheFiltersNarrowItAndRemovingThemRestoresIt()
         {
-            string data = Restored();
+            string data = PlayerRun.Restored();
             // A second, newer device that owns the gauge dive; another diver on the nitrox dive, a site on the air dive.
-            DB db = new DB(Path.Combine(data, "dati.db"));
-            db.Open();
-            db.GetDataTable("INSERT INTO Device (ID, model_type, fw_version, serial_number, name, NomeSub) VALUES (2, 2, '172', @p0, @p1, @p2)",
+            PlayerRun.Query(data, "INSERT INTO Device (ID, model_type, fw_version, serial_number, name, NomeSub) VALUES (2, 2, '172', @p0, @p1, @p2)",
                 "67890", "Goa di Laura", "Laura Bianchi");
-            db.GetDataTable("UPDATE GaugeDive SET ID_Device = @p0", "67890");
-            db.GetDataTable("UPDATE ScubaDive SET NomeSub = @p0 WHERE ID = 2", "Laura Bianchi");
-            db.GetDataTable("UPDATE ScubaDive SET ID_Sito = @p0 WHERE ID = 1", 1);
-            db.Close();
+            PlayerRun.Query(data, "UPDATE GaugeDive SET ID_Device = @p0", "67890");
+            PlayerRun.Query(data, "UPDATE ScubaDive SET NomeSub = @p0 WHERE ID = 2", "Laura Bianchi");
+            PlayerRun.Query(data, "UPDATE ScubaDive SET ID_Sito = @p0 WHERE ID = 1", 1);
 
             string apply = "send PnlFiltriAperto ApplicaFiltriClick", list = "show ScrollerController";
             string output = PlayerRun.Run(new[] { "show DropdownDevices", list, "select DropdownDevices 0", list,
@@ -103,7 +77,7 @@ namespace Evbetro.Tests
         [Fact]
         public void ASelectedDiveGivesTheChartPageItsProfileDetailsReplayZoomAndFreeDiveSteps()
         {
-            string data = Restored();
+            string data = PlayerRun.Restored();
             // The list, newest first: 0 gauge, 1 free-dive session, 2 nitrox, 3 air (40 m, deco).
             string output = PlayerRun.Run(new[] { "send ScrollerController Select 3", "show BrowserGUI", "show BrowserGUI_Light",
                 "show Durata", "show ProfonditaMax", "show TemperaturaMin", "show If_NomeSub", "show Gas_1",
@@ -133,7 +107,7 @@ namespace Evbetro.Tests
             JArray tissues = JArray.Parse("[" + (string)Calls(output, "aggiornaDatiGrafico2").Single()[0] + "]");
             Assert.Equal("3.70 10", tissues[0]["maxtissuevalue"] + " " + tissues.Count);
             Assert.Equal(3.69, (double)tissues[1]["column-1"]);
-            InOrder(output, Label("Durata", "00:19:10"), Label("ProfonditaMax", "40,0 m"), Label("TemperaturaMin", "13,0 °C"),
+            PlayerRun.InOrder(output, Label("Durata", "00:19:10"), Label("ProfonditaMax", "40,0 m"), Label("TemperaturaMin", "13,0 °C"),
                 "If_NomeSub active=true inHierarchy=true\nInputField.text = Mario Rossi", "Gas_1 active=true inHierarchy=false\nText.text = 21% - 1,4 PPO2",
                 // 12:40 into the dive, at 33.6 m on the ascent: in deco, first stop 3 m, deep stop 20 m.
                 Label("lblProfondita", "33,6 m"), Label("lblTempoImmersione", "00:12:40"), Label("titTempoNDL", "Tempo totale"),

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
+using Dalsavex.Data;
+using Xunit;
 
 namespace Evbetro.Tests
 {
@@ -18,6 +20,42 @@ namespace Evbetro.Tests
         public static string NewDataFolder()
         {
             return Path.Combine(Path.GetTempPath(), "evbetro-" + Guid.NewGuid().ToString("N"));
+        }
+
+        /// <summary>
+        /// A fresh data folder with the test backup (data/backup.json) restored through the program.
+        /// </summary>
+        public static string Restored()
+        {
+            string data = NewDataFolder();
+            Run(new[] { "send AppManager Restore", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "backup.json"), "wait 3" }, data);
+            return data;
+        }
+
+        /// <summary>
+        /// Runs the SQL (values as @p0, @p1...) on the data folder's dati.db and returns its rows.
+        /// </summary>
+        public static DataTable Query(string data, string sql, params object[] args)
+        {
+            DB db = new DB(Path.Combine(data, "dati.db"));
+            db.Open();
+            DataTable dt = db.GetDataTable(sql, args);
+            db.Close();
+            return dt;
+        }
+
+        /// <summary>
+        /// Each part is found in the output after the one before it.
+        /// </summary>
+        public static void InOrder(string output, params string[] parts)
+        {
+            int at = 0;
+            foreach (string part in parts)
+            {
+                int found = output.IndexOf(part, at, StringComparison.Ordinal);
+                Assert.True(found >= 0, "not shown after position " + at + ": " + part + "\n" + output);
+                at = found + part.Length;
+            }
         }
 
         /// <summary>

@@ -18,27 +18,6 @@ namespace Evbetro.Tests
             return output;
         }
 
-        // Each part is found in the output after the one before it.
-        private static void AssertShown(string output, params string[] parts)
-        {
-            int at = 0;
-            foreach (string part in parts)
-            {
-                int found = output.IndexOf(part, at, StringComparison.Ordinal);
-                Assert.True(found >= 0, "not shown after position " + at + ": " + part + "\n" + output);
-                at = found + part.Length;
-            }
-        }
-
-        private static DataTable Query(string data, string sql, params object[] args)
-        {
-            DB db = new DB(Path.Combine(data, "dati.db"));
-            db.Open();
-            DataTable dt = db.GetDataTable(sql, args);
-            db.Close();
-            return dt;
-        }
-
         private static string Rows(DataTable dt)
         {
             return string.Join("; ", dt.Rows.Cast<DataRow>().Select(r => string.Join("|", r.Values)));
@@ -57,7 +36,7 @@ namespace Evbetro.Tests
                 "send AppManager changeBottomNav btnPuntoImmersione", "show Map", "send AppManager changeBottomNav btnGenerale", "show pnlGenerale",
                 "send AppManager OpenCloseFilter btnApriFiltri", "show PnlFiltriAperto", "show PnlFiltriChiuso",
                 "send AppManager OpenCloseFilter btnChiudiFiltri", "show PnlFiltriAperto", "show PnlFiltriChiuso");
-            AssertShown(output, "PanelBlockerDevice active=true",
+            PlayerRun.InOrder(output, "PanelBlockerDevice active=true",
                 "SchedaDevice active=true", "SchedaLogbook active=false", "Tab2 active=true inHierarchy=true\nImage.sprite = TabAccesa",
                 "PanelDataOra active=false", "Text.text = Collegare un dispositivo",
                 "SchedaPcSetup active=true", "PanelImpostaUM active=true", "PanelImpostaUM active=false",
@@ -76,7 +55,7 @@ namespace Evbetro.Tests
                 "type InputFieldDanID D1", "type InputFieldDanPassword pw1", "send BtnSalvaSub saveDataSub",
                 "send AppManager OpenPopup PanelAggiungiSub", "type InputFieldNomeSub Luigi", "type InputFieldCognomeSub Verdi",
                 "send BtnSalvaSub saveDataSub", "show PanelAggiungiSub", "show PanelListaSubacquei/GrigliaSub");
-            AssertShown(output, "Table.data = [Subacqueo | del]", "PanelAggiungiSub active=false",
+            PlayerRun.InOrder(output, "Table.data = [Subacqueo | del]", "PanelAggiungiSub active=false",
                 "Table.data = [Luigi | del, Mario | del, Subacqueo | del]");
 
             // After a restart the edit form first opens from the row (its first activation), a moment before the save.
@@ -85,9 +64,9 @@ namespace Evbetro.Tests
                 "type InputFieldNomeSub Mariano", "send BtnSalvaSub saveDataSub", "show PanelListaSubacquei/GrigliaSub",
                 "send PanelListaSubacquei/GrigliaSub ClickCell 0 1", "show PanelListaSubacquei/GrigliaSub",
                 "send PanelListaSubacquei/GrigliaSub ClickCell 1 1", "show PanelListaSubacquei/GrigliaSub");
-            AssertShown(output, "InputField.text = Rossi", "InputField.text = pw1", "Table.data = [Luigi | del, Mariano | del, Subacqueo | del]",
+            PlayerRun.InOrder(output, "InputField.text = Rossi", "InputField.text = pw1", "Table.data = [Luigi | del, Mariano | del, Subacqueo | del]",
                 "Table.data = [Mariano | del, Subacqueo | del]", "Table.data = [Mariano | del, Subacqueo | del]");
-            Assert.Equal("0|Subacqueo|||; 1|Mariano|Rossi|D1|pw1", Rows(Query(data, "SELECT * FROM Subacquei ORDER BY ID")));
+            Assert.Equal("0|Subacqueo|||; 1|Mariano|Rossi|D1|pw1", Rows(PlayerRun.Query(data, "SELECT * FROM Subacquei ORDER BY ID")));
         }
 
         [Fact]
@@ -102,18 +81,18 @@ namespace Evbetro.Tests
                 "send BtnSalvaSito SaveDataSito", "show PanelAggiungiSito", "show InputDataLatitudineText", "show InputDataLongitudineText",
                 "type InputDataLongitudine est", "send BtnSalvaSito SaveDataSito", "show PanelAggiungiSito", "show InputDataLongitudineText",
                 "type InputDataLongitudine 10.2", "send BtnSalvaSito SaveDataSito", "show PanelAggiungiSito", "show PanelListaSiti/GrigliaSiti");
-            AssertShown(output, "PanelAggiungiSito active=true", "Text.color = RGBA(50, 50, 50, 255)", "Text.color = RGBA(255, 0, 0, 255)",
+            PlayerRun.InOrder(output, "PanelAggiungiSito active=true", "Text.color = RGBA(50, 50, 50, 255)", "Text.color = RGBA(255, 0, 0, 255)",
                 "PanelAggiungiSito active=true", "Text.color = RGBA(255, 0, 0, 255)", "PanelAggiungiSito active=false",
                 "Table.data = [Elba | del, Portofino | del]");
-            Assert.Equal("1|Portofino|44,3|9,21; 2|Elba|42,8|10,2", Rows(Query(data, "SELECT ID, nome_sito, latitudine, longitudine FROM Siti WHERE ID > 0 ORDER BY ID")));
-            Query(data, "INSERT INTO ScubaDive (ID, ID_Sito) VALUES (1, @p0)", 1);
+            Assert.Equal("1|Portofino|44,3|9,21; 2|Elba|42,8|10,2", Rows(PlayerRun.Query(data, "SELECT ID, nome_sito, latitudine, longitudine FROM Siti WHERE ID > 0 ORDER BY ID")));
+            PlayerRun.Query(data, "INSERT INTO ScubaDive (ID, ID_Sito) VALUES (1, @p0)", 1);
 
             output = Run(data, "send AppManager changeTAB Tab3", "send AppManager OpenPopup PanelListaSiti",
                 "send PanelListaSiti/GrigliaSiti ClickCell 0 0", "show InputDataLatitudine", "type InputFieldNomeSito Isola d'Elba",
                 "send BtnSalvaSito SaveDataSito", "send PanelListaSiti/GrigliaSiti ClickCell 1 1", "show PanelListaSiti/GrigliaSiti");
-            AssertShown(output, "InputField.text = 42,8", "Table.data = [Isola d'Elba | del]");
-            Assert.Equal("2|Isola d'Elba|42,8|10,2", Rows(Query(data, "SELECT ID, nome_sito, latitudine, longitudine FROM Siti WHERE ID > 0")));
-            Assert.Equal("0", Rows(Query(data, "SELECT ID_Sito FROM ScubaDive")));
+            PlayerRun.InOrder(output, "InputField.text = 42,8", "Table.data = [Isola d'Elba | del]");
+            Assert.Equal("2|Isola d'Elba|42,8|10,2", Rows(PlayerRun.Query(data, "SELECT ID, nome_sito, latitudine, longitudine FROM Siti WHERE ID > 0")));
+            Assert.Equal("0", Rows(PlayerRun.Query(data, "SELECT ID_Sito FROM ScubaDive")));
         }
 
         [Fact]
@@ -123,8 +102,8 @@ namespace Evbetro.Tests
             string output = Run(data, "send AppManager changeTAB Tab3", "send AppManager OpenPopup PanelListaLocalita", "show PanelListaLocalita",
                 "send AppManager OpenPopup PanelAggiungiLoc", "type InputFieldNomeLocalita Liguria", "send BtnSalvaLocalita saveDataLocalita",
                 "show PanelAggiungiLoc", "show PanelConferma");
-            AssertShown(output, "PanelListaLocalita active=true", "PanelAggiungiLoc active=false", "PanelConferma active=true");
-            Assert.Equal("0|0|---; 1|0|Liguria", Rows(Query(data, "SELECT * FROM Localita ORDER BY ID")));
+            PlayerRun.InOrder(output, "PanelListaLocalita active=true", "PanelAggiungiLoc active=false", "PanelConferma active=true");
+            Assert.Equal("0|0|---; 1|0|Liguria", Rows(PlayerRun.Query(data, "SELECT * FROM Localita ORDER BY ID")));
         }
 
         [Fact]
@@ -135,14 +114,14 @@ namespace Evbetro.Tests
                 "send AppManager changeTAB Tab3", "send AppManager OpenPopup PanelImpostaLingua", "show GrigliaLingue",
                 "send GrigliaLingue ClickCell 2 0", "send BtnSalvaLingua saveDataLingua", "show PanelImpostaLingua",
                 "send AppManager OpenPopup PanelDataOra", "show StatusText", "show DropdownMeteo", "show DropdownCorrente");
-            AssertShown(output, "Table.data = [Italiano, English, Français, Deutsch, Español]\nTable.selectedRow = 0",
+            PlayerRun.InOrder(output, "Table.data = [Italiano, English, Français, Deutsch, Español]\nTable.selectedRow = 0",
                 "PanelImpostaLingua active=false", "Text.text = Connectez un appareil",
                 "Dropdown.options = [Non précisé, Dégagé, Peu nuageux, Nuageux, Pluie, Venteux]",
                 "Dropdown.options = [Non précisé, Nulle, Faible, Modérée, Forte]");
-            Assert.Equal("3", Rows(Query(data, "SELECT ID_Lingua FROM ConfigEvbetroUCI WHERE ID = 1")));
+            Assert.Equal("3", Rows(PlayerRun.Query(data, "SELECT ID_Lingua FROM ConfigEvbetroUCI WHERE ID = 1")));
 
             output = Run(data, "send AppManager changeTAB Tab3", "send AppManager OpenPopup PanelImpostaLingua", "show GrigliaLingue");
-            AssertShown(output, "Table.selectedRow = 2");
+            PlayerRun.InOrder(output, "Table.selectedRow = 2");
         }
 
         [Fact]
@@ -151,14 +130,14 @@ namespace Evbetro.Tests
             string data = PlayerRun.NewDataFolder();
             string output = Run(data, "send AppManager changeTAB Tab3", "send AppManager OpenPopup PanelImpostaUM", "show PanelImpostaUM/ToggleMetriche",
                 "send PanelImpostaUM setUM 1", "send BtnSalvaUM saveDataUm", "show PanelImpostaUM", "send AppManager changeTAB Tab1", "show UMTemperaturaAria");
-            AssertShown(output, "Toggle.isOn = true", "PanelImpostaUM active=false", "Text.text =  °F");
-            Assert.Equal("1", Rows(Query(data, "SELECT UM FROM ConfigEvbetroUCI WHERE ID = 1")));
+            PlayerRun.InOrder(output, "Toggle.isOn = true", "PanelImpostaUM active=false", "Text.text =  °F");
+            Assert.Equal("1", Rows(PlayerRun.Query(data, "SELECT UM FROM ConfigEvbetroUCI WHERE ID = 1")));
 
             output = Run(data, "show UMTemperaturaAria", "send AppManager changeTAB Tab3", "send AppManager OpenPopup PanelImpostaUM",
                 "show PanelImpostaUM/ToggleImperiali", "send PanelImpostaUM setUM 0", "send BtnSalvaUM saveDataUm",
                 "send AppManager changeTAB Tab1", "show UMTemperaturaAria");
-            AssertShown(output, "Text.text =  °F", "Toggle.isOn = true", "Text.text =  °C");
-            Assert.Equal("0", Rows(Query(data, "SELECT UM FROM ConfigEvbetroUCI WHERE ID = 1")));
+            PlayerRun.InOrder(output, "Text.text =  °F", "Toggle.isOn = true", "Text.text =  °C");
+            Assert.Equal("0", Rows(PlayerRun.Query(data, "SELECT UM FROM ConfigEvbetroUCI WHERE ID = 1")));
         }
     }
 }

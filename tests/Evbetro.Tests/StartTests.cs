@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Dalsavex.Data;
 using Xunit;
 
 namespace Evbetro.Tests
@@ -12,11 +11,7 @@ namespace Evbetro.Tests
     {
         private static int StoredLanguage(string data)
         {
-            DB db = new DB(Path.Combine(data, "dati.db"));
-            db.Open();
-            int id = Convert.ToInt32(db.GetDataRow("SELECT ID_Lingua FROM ConfigEvbetroUCI WHERE ID = 1")["ID_Lingua"]);
-            db.Close();
-            return id;
+            return Convert.ToInt32(PlayerRun.Query(data, "SELECT ID_Lingua FROM ConfigEvbetroUCI WHERE ID = 1")[0]["ID_Lingua"]);
         }
 
         [Fact]
