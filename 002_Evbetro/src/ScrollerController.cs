@@ -31,7 +31,10 @@ public class ScrollerController : MonoBehaviour
     /// <summary>
     /// One line per item: IdDive DiveType DataImmersione NomeSub NomeSito.
     /// </summary>
-    public List<string> Righe = new List<string>();
+    public List<string> Righe
+    {
+        get { return Items.Select(i => i.IdDive + " " + i.DiveType + " " + i.DataImmersione + " " + i.NomeSubImmersione + " " + i.NomeSitoImmersione).ToList(); }
+    }
 
     private static readonly string[] TipiImmersione = { "Air", "Nitrox", "Free dive", "Gauge" };
     private List<DataRow> _rows;
@@ -59,7 +62,6 @@ public class ScrollerController : MonoBehaviour
             }
         }
         Items = new List<LogbookData>();
-        Righe = new List<string>();
         _rows = new List<DataRow>();
         foreach (KeyValuePair<DateTime, DataRow> d in dives.OrderByDescending(p => p.Key))
         {
@@ -79,7 +81,6 @@ public class ScrollerController : MonoBehaviour
             };
             _rows.Add(dr);
             Items.Add(item);
-            Righe.Add(item.IdDive + " " + type + " " + item.DataImmersione + " " + item.NomeSubImmersione + " " + item.NomeSitoImmersione);
         }
 
         // The selected dive stays selected while it is still listed.
