@@ -60,9 +60,9 @@ public class PnlImpostaUMDevice : MonoBehaviour {
             if (Globals.isDebug) {
                 Debug.Log("UM IMPOSTATA SU DISPOSITIVO " + _um);
             }
-            // Toggle states are set from _um as coded here. The save path reads _um again through
+            // Toggle states are set from _um. The save path reads _um again through
             // setUM.
-            if (_um == 1) {
+            if (_um == 0) {
                 ToggleMetriche.GetComponent<Toggle>().isOn = true;
                 ToggleImperiali.GetComponent<Toggle>().isOn = false;
             } else {
