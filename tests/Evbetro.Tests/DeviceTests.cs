@@ -78,7 +78,7 @@ namespace Evbetro.Tests
             string data = PlayerRun.NewDataFolder();
             using (DiveComputerRun computer = new DiveComputerRun(900))
             {
-                string found = PlayerRun.Run(new[] { "wait 6", "show StatusText", "show IconaConnessioneOK", "show PanelCambiaNome",
+                string found = PlayerRun.Run(new[] { "wait 7", "show StatusText", "show IconaConnessioneOK", "show PanelCambiaNome",
                     "show if_nomeDev", "show PanelConfermaSynch" }, data, port: computer.Port).Replace("\r", "");
                 PlayerRun.InOrder(found, "Text.text = Dispositivo 12345 collegato", "IconaConnessioneOK active=true",
                     "PanelCambiaNome active=true", "InputField.text = 12345", "PanelConfermaSynch active=true");
@@ -103,7 +103,7 @@ namespace Evbetro.Tests
             string data = PlayerRun.NewDataFolder();
             using (DiveComputerRun computer = new DiveComputerRun(150))
             {
-                string output = PlayerRun.Run(new[] { "wait 6", "show PanelIstruzioniAggiornamento" }, data, port: computer.Port);
+                string output = PlayerRun.Run(new[] { "wait 7", "show PanelIstruzioniAggiornamento" }, data, port: computer.Port);
 
                 Assert.Contains("PanelIstruzioniAggiornamento active=true", output);
                 Assert.Empty(PlayerRun.Query(data, "SELECT ID FROM Device").Rows);
@@ -122,7 +122,7 @@ namespace Evbetro.Tests
             string data = PlayerRun.NewDataFolder();
             using (DiveComputerRun computer = new DiveComputerRun(firmware, model))
             {
-                string output = PlayerRun.Run(new[] { "wait 6", "send AppManager CommitSynch", "wait 5", "show PanelSincronizza/LoadingBar",
+                string output = PlayerRun.Run(new[] { "wait 7", "send AppManager CommitSynch", "wait 5", "show PanelSincronizza/LoadingBar",
                     "show StatusText", "show ScrollerController", "send AppManager ClosePopup PanelSincronizza",
                     "send AppManager OpenPopup PanelSincronizza", "wait 4", "show StatusText" }, data, port: computer.Port).Replace("\r", "");
 
@@ -143,7 +143,7 @@ namespace Evbetro.Tests
             string data = PlayerRun.NewDataFolder();
             using (DiveComputerRun computer = new DiveComputerRun(900))
             {
-                PlayerRun.Run(new[] { "wait 6", "send AppManager CommitSynch", "send AppManager ClosePopup PanelSincronizza", "wait 4" },
+                PlayerRun.Run(new[] { "wait 7", "send AppManager CommitSynch", "send AppManager ClosePopup PanelSincronizza", "wait 4" },
                     data, port: computer.Port);
 
                 Assert.Equal(2, DiveComputerRun.Count(computer.Log, "header table"));
@@ -157,7 +157,7 @@ namespace Evbetro.Tests
     {
         static string RunWithDevice(DiveComputerRun computer, params string[] commands)
         {
-            return PlayerRun.Run(new[] { "wait 6", "send AppManager ClosePopup PanelConfermaSynch" }.Concat(commands), port: computer.Port).Replace("\r", "");
+            return PlayerRun.Run(new[] { "wait 7", "send AppManager ClosePopup PanelConfermaSynch" }.Concat(commands), port: computer.Port).Replace("\r", "");
         }
 
         [Fact]
@@ -208,7 +208,7 @@ namespace Evbetro.Tests
             string data = PlayerRun.NewDataFolder();
             using (DiveComputerRun computer = new DiveComputerRun(900))
             {
-                string output = PlayerRun.Run(new[] { "wait 6", "type if_nomeDev Leonardo", "type if_nomeSub Mario",
+                string output = PlayerRun.Run(new[] { "wait 7", "type if_nomeDev Leonardo", "type if_nomeSub Mario",
                     "send BtnSalvaNomeDevice saveData", "show StatusText", "send AppManager OpenCambiaNome", "type if_nomeDev Zero",
                     "type if_nomeSub", "send BtnSalvaNomeDevice saveData" }, data, port: computer.Port);
 
