@@ -590,13 +590,13 @@ namespace Evbetro.Algo
         }
 
         /// <summary>
-        /// Seconds: depth times speedMax, plus all stop times, plus the safety stop, rounded up.
-        /// With 300 dmsw and no stops this is 450 + 180 = 630.
+        /// Seconds: depth over speedMax, plus all stop times, plus the safety stop, rounded up.
+        /// With 300 dmsw and no stops this is 200 + 180 = 380.
         /// </summary>
         private int TotalTimeCalculation()
         {
             double totalTime = 0;
-            totalTime += DepthDmSw * speedMax;
+            totalTime += DepthDmSw / speedMax;
             foreach (var ds in DeepStop)
                 totalTime += ds.StopTime.TotalSeconds;
             foreach (var ds in DecoStop)

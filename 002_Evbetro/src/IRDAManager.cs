@@ -147,8 +147,8 @@ public class IRDAManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// Polls forever: refresh ports, wait two seconds, then either show the connect prompt, try to
-    /// open a port, or check for a device once the port is open.
+    /// Polls forever: refresh ports, wait two seconds, then either show the connect prompt, drop a
+    /// port whose interface is gone, try to open a port, or check for a device once the port is open.
     /// </summary>
     private IEnumerator CheckInterfacePresence() {
         while (true) {
@@ -162,6 +162,8 @@ public class IRDAManager : MonoBehaviour {
                 IconaConnessioneKO.SetActive(true);
                 IconaConnessioneOK.SetActive(false);
                 BtnRimozioneSicura.SetActive(false);
+            } else if (Globals.InterfaceFound == false) {
+                IrdaLostConnectionEvent();
             } else if (_unitySerialPort.SerialPort == null) {
                 _unitySerialPort.OpenSerialPort();
             } else if (_unitySerialPort.SerialPort.IsOpen) {
@@ -671,6 +673,8 @@ public class IRDAManager : MonoBehaviour {
             }
             _unitySerialPort.SerialPort = null;
         }
+        // A command whose write failed on the lost port never gets a reply nor a timeout.
+        _irdaApiBase.commandRun = false;
         if (Globals.isDebug)
             Debug.Log("CONNESSIONE PERSA!!!");
         OnDeviceNotFound();

@@ -52,13 +52,10 @@ public class PrintScreen : MonoBehaviour
 
     public void print()
     {
-        // Units start metric in Start and switch to imperial when mnUM is 1; nothing here switches
-        // them back to metric within the same session.
-        if (Globals.ApplicationPreference.mnUM == 1)
-        {
-            _umDistanza = " ft";
-            _umTemperatura = " °F";
-        }
+        // Units follow the current setting on every print: imperial when mnUM is 1, else metric.
+        bool imperial = Globals.ApplicationPreference.mnUM == 1;
+        _umDistanza = imperial ? " ft" : " m";
+        _umTemperatura = imperial ? " °F" : " °C";
         if (!Directory.Exists (Path.Combine (Globals.LocalFolder, "pdf"))) {
 			Directory.CreateDirectory (Path.Combine (Globals.LocalFolder, "pdf"));
 		}

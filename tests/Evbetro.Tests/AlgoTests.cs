@@ -34,7 +34,9 @@ namespace Evbetro.Tests
         {
             Assert.Equal(99, Ndl(Setup(), 30, 10));
             var algo = new AlgoManager(Setup());
-            double first = Dive(algo, 300, 5).NDLTime.TotalMinutes;
+            AlgoStatus status = Dive(algo, 300, 5);
+            double first = status.NDLTime.TotalMinutes;
+            Assert.Equal(380, status.TotalTime.TotalSeconds); // 300 dm at 1.5 dm/s, then the 3 min safety stop
             double later = Dive(algo, 300, 10).NDLTime.TotalMinutes;
             Assert.InRange(first, 2, 98);
             Assert.True(later < first);

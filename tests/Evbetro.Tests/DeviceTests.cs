@@ -16,15 +16,25 @@ namespace Evbetro.Tests
     /// </summary>
     public sealed class DiveComputerRun : IDisposable
     {
-        readonly string dir = PlayerRun.NewDataFolder();
-        readonly Process socat, device;
+        readonly string dir = PlayerRun.NewDataFolder(), description;
         readonly StringBuilder log = new StringBuilder();
+        Process socat, device;
 
         public DiveComputerRun(int firmware, int model = 1)
         {
             Directory.CreateDirectory(dir);
-            string description = Path.Combine(dir, "device.json"), bin = AppDomain.CurrentDomain.BaseDirectory;
+            description = Path.Combine(dir, "device.json");
             File.WriteAllText(description, "{ \"serial\": 12345, \"model\": " + model + ", \"firmware\": " + firmware + " }");
+            Plug();
+        }
+
+        /// <summary>
+        /// The interface is plugged in: socat makes the port, the stand-in answers on its far end.
+        /// </summary>
+        public void Plug()
+        {
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            int printed = Log.Length;
             socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + Port + " pty,raw,echo=0,link=" + Port + ".device")
                 { UseShellExecute = false });
             for (int i = 0; i < 50 && !File.Exists(Port + ".device"); i++)
@@ -35,7 +45,7 @@ namespace Evbetro.Tests
             device.OutputDataReceived += (s, e) => { if (e.Data != null) lock (log) log.AppendLine(e.Data); };
             device.Start();
             device.BeginOutputReadLine();
-            for (int i = 0; i < 100 && Log == ""; i++)
+            for (int i = 0; i < 100 && Log.Length == printed; i++)
                 Thread.Sleep(100);
         }
 
@@ -56,11 +66,22 @@ namespace Evbetro.Tests
             device.WaitForExit();
         }
 
-        public void Dispose()
+        /// <summary>
+        /// The interface is pulled out with the device before it: both stop and the port goes.
+        /// </summary>
+        public void Unplug()
         {
             Stop();
-            socat.Kill();
+            if (!socat.HasExited)
+                socat.Kill();
             socat.WaitForExit();
+            File.Delete(Port);
+            File.Delete(Port + ".device");
+        }
+
+        public void Dispose()
+        {
+            Unplug();
             Directory.Delete(dir, true);
         }
 
@@ -85,12 +106,19 @@ namespace Evbetro.Tests
                 var device = PlayerRun.Query(data, "SELECT model_type, fw_version, serial_number, name, ultima_sincronizzazione FROM Device").Rows.Single();
                 Assert.Equal("1|900|12345|12345", string.Join("|", device.Values.Take(4)));
 
-                // Known now: its sync time is updated, no rename; then the stand-in stops answering.
-                using (new Timer(_ => computer.Stop(), null, 22000, Timeout.Infinite))
+                // Known now: its sync time is updated, no rename. Then the interface is pulled out while the device answers,
+                // plugged in again, and the stand-in stops answering with the port left.
+                using (new Timer(_ => computer.Unplug(), null, 25000, Timeout.Infinite))
+                using (new Timer(_ => computer.Plug(), null, 39000, Timeout.Infinite))
+                using (new Timer(_ => computer.Stop(), null, 55000, Timeout.Infinite))
                 {
-                    string known = PlayerRun.Run(new[] { "wait 14", "show IconaDeviceConnesso", "show PanelCambiaNome", "wait 20",
-                        "show IconaDeviceConnesso", "show IconaDeviceDisconnesso" }, data, port: computer.Port).Replace("\r", "");
-                    PlayerRun.InOrder(known, "IconaDeviceConnesso active=true", "PanelCambiaNome active=false",
+                    string known = PlayerRun.Run(new[] { "wait 14", "show IconaDeviceConnesso", "show PanelCambiaNome", "show IconaConnessioneOK",
+                        "wait 22", "show IconaConnessioneOK", "show IconaConnessioneKO", "show StatusText", "show IconaDeviceDisconnesso", "wait 14",
+                        "show StatusText", "wait 20", "show IconaConnessioneOK", "show IconaDeviceConnesso", "show IconaDeviceDisconnesso" },
+                        data, port: computer.Port, timeoutSeconds: 90).Replace("\r", "");
+                    PlayerRun.InOrder(known, "IconaDeviceConnesso active=true", "PanelCambiaNome active=false", "IconaConnessioneOK active=true",
+                        "IconaConnessioneOK active=false", "IconaConnessioneKO active=true", "Text.text = Collegare l'interfaccia USB",
+                        "IconaDeviceDisconnesso active=true", "Text.text = Dispositivo 12345 collegato", "IconaConnessioneOK active=true",
                         "IconaDeviceConnesso active=false", "IconaDeviceDisconnesso active=true");
                 }
                 Assert.NotEqual(device["ultima_sincronizzazione"], PlayerRun.Query(data, "SELECT ultima_sincronizzazione FROM Device").Rows.Single()["ultima_sincronizzazione"]);

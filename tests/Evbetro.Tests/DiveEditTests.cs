@@ -91,8 +91,12 @@ namespace Evbetro.Tests
             PlayerRun.Run(new[] { "send BtnStampa print", "wait 1.5" }, data);
             Assert.Empty(Directory.GetFiles(pdf));
 
-            PlayerRun.Run(new[] { "send ScrollerController Select 3", "send BtnStampa print", "wait 1.5" }, data);
-            string text = PdfText(Directory.GetFiles(pdf).Single());
+            // Printed once in imperial units, then in metric again in the same session.
+            string[] print = { "send ScrollerController Select 3", "send BtnStampa print", "wait 1.5" };
+            Func<int, string[]> units = um => new[] { "send AppManager changeTAB Tab3", "send AppManager OpenPopup PanelImpostaUM",
+                "send PanelImpostaUM setUM " + um, "send BtnSalvaUM saveDataUm", "send AppManager changeTAB Tab1" };
+            PlayerRun.Run(units(1).Concat(print).Concat(units(0)).Concat(print).ToArray(), data);
+            string text = PdfText(Directory.GetFiles(pdf).OrderBy(File.GetLastWriteTimeUtc).Last());
             foreach (string shown in new[] { "DIVING REPORT", "Air", "Punta Chiappa", "02/07/2017 10:15", "Profondità massima", "40,0 m",
                 "Durata totale", "00:19:10", "Temperatura minima", "13,0 °C", "Subacqueo", "Mario Rossi", "Temperatura aria", "24,5 °C",
                 "Meteo", "Poco nuvoloso", "Visibilità", "Scarsa", "Corrente", "Moderata", "Mix 1 %o2/PPO2", "21% / 1,4", "Note",

@@ -111,7 +111,7 @@ namespace Evbetro.Tests
                 "If_NomeSub active=true inHierarchy=true\nInputField.text = Mario Rossi", "Gas_1 active=true inHierarchy=false\nText.text = 21% - 1,4 PPO2",
                 // 12:40 into the dive, at 33.6 m on the ascent: in deco, first stop 3 m, deep stop 20 m.
                 Label("lblProfondita", "33,6 m"), Label("lblTempoImmersione", "00:12:40"), Label("titTempoNDL", "Tempo totale"),
-                Label("lblTempoNDL", "17 min."), Label("lblProssimaSosta", "3 m - 1 min."), Label("lblProssimaSostaProfonda", "20 m - 2 min."),
+                Label("lblTempoNDL", "12 min."), Label("lblProssimaSosta", "3 m - 1 min."), Label("lblProssimaSostaProfonda", "20 m - 2 min."),
                 // 6:45, at 40 m: still no-stop.
                 Label("titTempoNDL", "Tempo NDL"), Label("lblTempoNDL", "2 min."), Label("lblProssimaSosta", "---"),
                 "BtnReset active=true", "BtnReset active=false",
