@@ -180,7 +180,7 @@ namespace Evbetro.Algo
                 IdGasInUse = IdGasInUse,
                 GasInUse = GasInUse.Copy(),
                 DecoStop = DecoStop.ToList(),
-                DeepStop = DeepStop.ToList(),
+                DeepStop = DeepStop.Select(s => new StopDive(s.UmDepth, s.UmDepth == AlgoUmSystemType.MetricSystem ? s.DepthDmSw : s.DepthFootSw, s.StopTime, s.StopType)).ToList(),
                 NDLTime = new TimeSpan(NDLTime.Ticks),
                 TissueValue = tissueManager.Copy(Tissues),
                 TotalTime = new TimeSpan(0, 0, TotalTimeCalculation())

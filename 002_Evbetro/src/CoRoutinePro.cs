@@ -83,7 +83,8 @@ public class CoRoutinePro
             Debug.Log("Firing off passed catch " + CoRoutineState.GetItorName(_Itor));
             try
             {
-                Current.ReturnValue = Current.Catch(_Itor.Current as Exception);
+                // With no handler, the exception itself becomes the return value, as above.
+                Current.ReturnValue = Current.Catch != null ? Current.Catch(_Itor.Current as Exception) : _Itor.Current;
             }
             catch (Exception e)
             {
@@ -201,7 +202,7 @@ public class CoRoutinePro
             {
                 if (TryOwn(_LockName))
                     yield break;
-                yield return CoRoutinePro.WaitForSeconds(_WaitTime);
+                yield return null;
 
             } while (_WaitTime<0 || Time.realtimeSinceStartup - Elapsed < _WaitTime);
             throw new System.Exception("Lock Timeout on " + _LockName);

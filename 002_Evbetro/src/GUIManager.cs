@@ -720,13 +720,14 @@ public class GUIManager : MonoBehaviour {
 
             File.WriteAllText(path, dataToBeWrittenOnTheFile.ToString());
         }
-        catch (Exception)
+        catch (Exception e)
         {
-            
+            Debug.LogError(e.Message);
+            GameObject.Find("StatusText").GetComponent<Text>().text = ScriptLocalization.Get("BackupCorrotto");
         }
 
-        // The blockers are hidden whether or not the write succeeded. Any exception above is
-        // swallowed with no status shown.
+        // The blockers are hidden whether or not the write succeeded; a failure is shown in the
+        // status.
         PanelBlocker.SetActive(false);
         TextBlocker.SetActive(false);
     }
@@ -751,11 +752,16 @@ public class GUIManager : MonoBehaviour {
 
         // Reading and parsing happen before the first yield, so they run inside the JsonToDB call.
         // Lines are joined with no separator.
-        String[] str = File.ReadAllLines(path);
-        String json = String.Join(String.Empty, str);
-        // A file that is not JSON leaves obj null and is reported as a corrupt backup below.
+        // A file that cannot be read or is not JSON leaves obj null and is reported as a corrupt
+        // backup below.
         JObject obj = null;
-        try { obj = JObject.Parse(json); } catch (JsonReaderException) { }
+        try
+        {
+            String[] str = File.ReadAllLines(path);
+            String json = String.Join(String.Empty, str);
+            obj = JObject.Parse(json);
+        }
+        catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is JsonReaderException) { }
         // Waits one second before the database is touched.
         yield return new WaitForSeconds(1f);
 
@@ -856,7 +862,8 @@ public class GUIManager : MonoBehaviour {
                             }
                             catch (Exception)
                             {
-
+                                // The rows stay in the buffer and go with the remainder below.
+                                Globals.Db.Close();
                             }
                         }
                     }
@@ -865,18 +872,18 @@ public class GUIManager : MonoBehaviour {
 
             try
             {
-                // Runs what is left after the last full batch. An empty remainder is skipped, and
-                // then the "RipristinoEffettuato" status is not set here.
+                // Runs what is left after the last full batch. An empty remainder is skipped.
                 if (sqlInsert.ToString().Length > 0 && sqlInsert.ToString().IndexOf("INSERT") != -1)
                 {
                     Globals.Db.Open();
                     Globals.Db.ExecuteNonQuery(sqlInsert.ToString());
                     Globals.Db.Close();
-                    GameObject.Find("StatusText").GetComponent<Text>().text = ScriptLocalization.Get("RipristinoEffettuato");
                 }
+                GameObject.Find("StatusText").GetComponent<Text>().text = ScriptLocalization.Get("RipristinoEffettuato");
             }
             catch (Exception)
             {
+                Globals.Db.Close();
                 GameObject.Find("StatusText").GetComponent<Text>().text = ScriptLocalization.Get("BackupCorrotto");
             }
         }else

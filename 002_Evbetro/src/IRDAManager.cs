@@ -449,6 +449,8 @@ public class IRDAManager : MonoBehaviour {
                         {
                         }
 
+                        // Cleared before the events, so one that throws does not stop later searches.
+                        searchingDevice = false;
                         if (_irdaApiActiveVersion != null)
                         {
                             _irdaApiActiveVersion.timeOutTimer.Elapsed += OnTimeout;
@@ -460,7 +462,6 @@ public class IRDAManager : MonoBehaviour {
                             GuiManager.OpenPopup(PanelIstruzioniAggiornamento);
                             DeviceNotFoundEvent();
                         }
-                        searchingDevice = false;
                     }
                 }
             }
@@ -606,7 +607,9 @@ public class IRDAManager : MonoBehaviour {
             }
             catch (System.Exception e)
             {
+                // With no stored device there is nothing to show or check: the next poll searches again.
                 Debug.LogError(e.Message);
+                return;
             }
             finally {
                 // Runs even when saving failed, so the rename dialog always opens for a device not

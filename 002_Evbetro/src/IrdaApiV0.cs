@@ -134,9 +134,7 @@ public class IrdaApiV0 : IrdaApiBase
 		if (!Globals.DeviceFound)
 		{
             if (Globals.isDebug) Debug.LogError("Errore: Device lost.");
-            // This early exit yields a scuba-typed result even though the method otherwise yields
-            // free-dive results.
-            yield return new IrdaResult<ScubaLogbookRaw>(ErrorCodeType.GenericError);
+            yield return new IrdaResult<FreeLogbookRaw>(ErrorCodeType.GenericError);
             yield break;
         }
 
@@ -227,9 +225,7 @@ public class IrdaApiV0 : IrdaApiBase
 		if (!Globals.DeviceFound)
 		{
             if (Globals.isDebug) Debug.LogError("Errore: Device lost.");
-            // This early exit yields a scuba-typed result even though the method otherwise yields
-            // gauge results.
-            yield return new IrdaResult<ScubaLogbookRaw>(ErrorCodeType.GenericError);
+            yield return new IrdaResult<GaugeLogbookRaw>(ErrorCodeType.GenericError);
             yield break;
         }
 

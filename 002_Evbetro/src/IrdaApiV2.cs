@@ -74,13 +74,14 @@ public  class IrdaApiV2 : IrdaApiBase
 		yield return sendMinProtCommand(34, payload, TIMEOUT_MIN_PROT);
 		
 		// Only the "TimeoutException" message is rethrown; an exception with any other message
-		// ends the coroutine without yielding a result.
+		// yields the failure result.
 		if (CoRoutine.ReturnVal is Exception) {
 			Exception e = ((Exception)CoRoutine.ReturnVal);
 			if (e.Message == "TimeoutException") {
 				Debug.LogError ("Timeout DownloadScubaLogbook.");
 				throw new Exception ("TimeoutException");
 			}
+			yield return result;
 		}
 		else 
 		{
@@ -169,6 +170,7 @@ public  class IrdaApiV2 : IrdaApiBase
 				if(Globals.isDebug) Debug.LogError ("Timeout downloadGaugeLogbook.");
 				throw new Exception ("TimeoutException");
 			}
+			yield return result;
 		}
 		else 
 		{
@@ -256,6 +258,7 @@ public  class IrdaApiV2 : IrdaApiBase
 				Debug.LogError ("Timeout DownloadScubaLogbook.");
 				throw new Exception ("TimeoutException");
 			}
+			yield return result;
 		}
 		else 
 		{
@@ -390,8 +393,14 @@ public  class IrdaApiV2 : IrdaApiBase
 				} catch (Exception) {}
 				// The database is opened only for this single batch execution.
 				Globals.Db.Open();
-				Globals.Db.ExecuteNonQuery(sqlInsert.ToString());
-				Globals.Db.Close();
+				try
+				{
+					Globals.Db.ExecuteNonQuery(sqlInsert.ToString());
+				}
+				finally
+				{
+					Globals.Db.Close();
+				}
 				result = true;
 				if(Globals.isDebug) Debug.Log("Salvataggio log Free ID " + id + " completato con successo.");
 			}
@@ -476,8 +485,14 @@ public  class IrdaApiV2 : IrdaApiBase
 					gaugeDive.Save();
 				} catch (Exception) {}
 				Globals.Db.Open();
-				Globals.Db.ExecuteNonQuery(sqlInsert.ToString());
-				Globals.Db.Close();
+				try
+				{
+					Globals.Db.ExecuteNonQuery(sqlInsert.ToString());
+				}
+				finally
+				{
+					Globals.Db.Close();
+				}
 				result = true;
 				if(Globals.isDebug) Debug.Log("Salvataggio log Gauge ID " + id + " completato con successo.");
 			}
@@ -560,8 +575,14 @@ public  class IrdaApiV2 : IrdaApiBase
 					scubaDive.Save();
 				} catch (Exception) {}
 				Globals.Db.Open();
-				Globals.Db.ExecuteNonQuery(sqlInsert.ToString());
-				Globals.Db.Close();
+				try
+				{
+					Globals.Db.ExecuteNonQuery(sqlInsert.ToString());
+				}
+				finally
+				{
+					Globals.Db.Close();
+				}
 				result = true;
 				if(Globals.isDebug) Debug.Log("Salvataggio log Scuba ID " + id + " completato con successo.");
 			}

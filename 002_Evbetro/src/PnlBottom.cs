@@ -437,8 +437,8 @@ public class PnlBottom : MonoBehaviour {
         try
         {
             ApiControllerService test4 = new ApiControllerService();
-            test4.uploadDive(user, sessionID, dive, value);
-            Debug.Log("PRIMO " + test4.uploadDive(user, sessionID, dive, value));
+            string risposta = test4.uploadDive(user, sessionID, dive, value);
+            Debug.Log("PRIMO " + risposta);
         }
         catch (Exception e)
         {

@@ -48,10 +48,7 @@ public class PnlDataOra : MonoBehaviour {
             }
             else if (coRoutine.ReturnVal is IrdaResult<DateTime>)
             {
-                if (Globals.isDebug)
-                {
-                    Result = (IrdaResult<DateTime>)coRoutine.ReturnVal;
-                }
+                Result = (IrdaResult<DateTime>)coRoutine.ReturnVal;
                 Debug.Log("---- LETTURA DATA e ORA DEL DISPOSITIVO "+Result.Data);
             }
             else

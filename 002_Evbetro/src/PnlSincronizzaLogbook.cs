@@ -61,6 +61,7 @@ public class PnlSincronizzaLogbook : MonoBehaviour {
 
         if (CoRoutine.ReturnVal is Exception) {
             GameObject.Find("StatusText").GetComponent<Text>().text = ScriptLocalization.Get("CollegareUnDispositivo");
+            Globals.IsSynching = false;
         } else if (CoRoutine.ReturnVal is IrdaResult<IEnumerable<HeaderMiniRaw>>) {
             logHeader = (IrdaResult<IEnumerable<HeaderMiniRaw>>)CoRoutine.ReturnVal;
             // An empty or null header list counts as a completed sync with nothing to download.
@@ -69,13 +70,13 @@ public class PnlSincronizzaLogbook : MonoBehaviour {
                     Debug.Log("Trovati " + logHeader.Data.Count() + " headers da scaricare");
                 }
                 yield return irdaManager.ReadLog(logHeader.Data.ToList());
-                // ReadLog's ReturnVal is cast to bool; false means the sync stopped early.
-                if (!(bool)CoRoutine.ReturnVal) {
+                // ReadLog yields true for a completed sync; false, or the exception it ended with,
+                // means the sync stopped early.
+                if (!(CoRoutine.ReturnVal is bool) || !(bool)CoRoutine.ReturnVal) {
                     if (Globals.isDebug) {
                         Debug.LogError("Problemi durante la sincronizzazione. Probabilmente è stata interrotta");
                     }
-                    // On an interrupted sync IsSynching is not cleared here, unlike the completed
-                    // branches.
+                    Globals.IsSynching = false;
                     btnPulsante.GetComponentInChildren<Text>().text = "OK";
                     GameObject.Find("StatusText").GetComponent<Text>().text = ScriptLocalization.Get("SincronizzazioneInterrotta");
                     GameObject.Find("LoadingBar").GetComponent<Image>().fillAmount = 1f;

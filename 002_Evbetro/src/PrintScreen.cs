@@ -126,9 +126,15 @@ public class PrintScreen : MonoBehaviour
 				try {
 					Globals.Db.Open ();
 					DataRow drsito, dr1;
-					dr1 = Globals.Db.GetDataRow ("SELECT ID_Sito FROM " + getDiveDbTable (tipoimmersione.GetComponent<Text> ().text) + " WHERE ID = " + selDive.GetComponent<Text> ().text);
-					drsito = Globals.Db.GetDataRow ("SELECT nome_sito, ID_Localita FROM Siti WHERE ID = " + dr1 ["ID_Sito"].ToString ());
-					Globals.Db.Close ();
+					try
+					{
+						dr1 = Globals.Db.GetDataRow ("SELECT ID_Sito FROM " + getDiveDbTable (tipoimmersione.GetComponent<Text> ().text) + " WHERE ID = " + selDive.GetComponent<Text> ().text);
+						drsito = Globals.Db.GetDataRow ("SELECT nome_sito, ID_Localita FROM Siti WHERE ID = " + dr1 ["ID_Sito"].ToString ());
+					}
+					finally
+					{
+						Globals.Db.Close ();
+					}
 
 					if (drsito != null) {
 						nomesito = drsito ["nome_sito"].ToString ();
@@ -155,10 +161,17 @@ public class PrintScreen : MonoBehaviour
 					// without a space would make IndexOf return -1 and Substring throw.
 					string lang = LocalizationManager.CurrentLanguage.ToString ().Substring(0, LocalizationManager.CurrentLanguage.ToString ().IndexOf (" "));
 					Globals.Db.Open ();
-					DataRow drMeteo = Globals.Db.GetDataRow ("SELECT " + lang + " FROM WeatherCondition WHERE ID = " + dr ["Weather"].ToString ());
-					DataRow drCorrente = Globals.Db.GetDataRow ("SELECT " + lang + " FROM CurrentCondition WHERE ID = " + dr ["Current"].ToString ());
-					DataRow drVisibilita = Globals.Db.GetDataRow ("SELECT " + lang + " FROM VisibilityCondition WHERE ID = " + dr ["Visibility"].ToString ());
-					Globals.Db.Close ();
+					DataRow drMeteo, drCorrente, drVisibilita;
+					try
+					{
+						drMeteo = Globals.Db.GetDataRow ("SELECT " + lang + " FROM WeatherCondition WHERE ID = " + dr ["Weather"].ToString ());
+						drCorrente = Globals.Db.GetDataRow ("SELECT " + lang + " FROM CurrentCondition WHERE ID = " + dr ["Current"].ToString ());
+						drVisibilita = Globals.Db.GetDataRow ("SELECT " + lang + " FROM VisibilityCondition WHERE ID = " + dr ["Visibility"].ToString ());
+					}
+					finally
+					{
+						Globals.Db.Close ();
+					}
 
 					//PREPARO LA TABELLINA RIEPILOGO
 					pdfTable myTable = new pdfTable ();
@@ -198,10 +211,9 @@ public class PrintScreen : MonoBehaviour
 					find [0].columnValue = ScriptLocalization.Get("SitoTemperaturaAria");
 					find [0].columnAlign = predefinedAlignment.csRight;
 					find [1].columnValue = string.Empty;
-					// The dot is turned into a comma before parsing, so "18.5" only parses to 18.5
-					// under a culture that uses a comma as decimal separator. A value of 0 or
-					// below leaves the cell empty.
-					if (float.TryParse (temperaturaAria.GetComponent<Text> ().text.Replace(".", ","), out tempAria))
+					// A dot is turned into the culture's decimal separator before parsing, so "18.5"
+					// parses to 18.5 under any culture. A value of 0 or below leaves the cell empty.
+					if (float.TryParse (temperaturaAria.GetComponent<Text> ().text.Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator), out tempAria))
 					{
 						if (tempAria > 0)
 						{

@@ -3,7 +3,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Validates a new dive site before saving. The name is always required, and the coordinates must
-/// be either both empty or both numbers with a comma.
+/// be either both empty or both numbers with a comma (an optional minus, digits, a comma, digits).
 /// </summary>
 public class SaveSito : MonoBehaviour {
 
@@ -34,8 +34,8 @@ public class SaveSito : MonoBehaviour {
                 PnlFiltriAperto.SendMessage("fillDropdown");
             }
         }
-        else if (System.Text.RegularExpressions.Regex.IsMatch(latitudine, @"\d*\,\d*", System.Text.RegularExpressions.RegexOptions.IgnoreCase) &&
-            System.Text.RegularExpressions.Regex.IsMatch(longitudine, @"\d*\,\d*", System.Text.RegularExpressions.RegexOptions.IgnoreCase) &&
+        else if (System.Text.RegularExpressions.Regex.IsMatch(latitudine, @"^-?\d+\,\d+$", System.Text.RegularExpressions.RegexOptions.IgnoreCase) &&
+            System.Text.RegularExpressions.Regex.IsMatch(longitudine, @"^-?\d+\,\d+$", System.Text.RegularExpressions.RegexOptions.IgnoreCase) &&
             (nomesito != string.Empty))
         {
             PanelAggiungiSito.SendMessage("SaveData");
@@ -48,10 +48,10 @@ public class SaveSito : MonoBehaviour {
             }
         }
         else {
-            // Each coordinate whose text has no comma is turned red, and one that passes is reset
+            // Each coordinate that is not such a number is turned red, and one that passes is reset
             // to grey. An empty name alone turns nothing red.
-            PanelAggiungiSito.GetComponent<PnlAggiungiSito>().InputDataLatitudineText.GetComponent<Text>().color = (!System.Text.RegularExpressions.Regex.IsMatch(latitudine, @"\d*\,\d*", System.Text.RegularExpressions.RegexOptions.IgnoreCase)) ? new Color32(255, 0, 0, 255) : new Color32(50, 50, 50, 255);
-            PanelAggiungiSito.GetComponent<PnlAggiungiSito>().InputDataLongitudineText.GetComponent<Text>().color = (!System.Text.RegularExpressions.Regex.IsMatch(longitudine, @"\d*\,\d*", System.Text.RegularExpressions.RegexOptions.IgnoreCase)) ? new Color32(255, 0, 0, 255) : new Color32(50, 50, 50, 255); 
+            PanelAggiungiSito.GetComponent<PnlAggiungiSito>().InputDataLatitudineText.GetComponent<Text>().color = (!System.Text.RegularExpressions.Regex.IsMatch(latitudine, @"^-?\d+\,\d+$", System.Text.RegularExpressions.RegexOptions.IgnoreCase)) ? new Color32(255, 0, 0, 255) : new Color32(50, 50, 50, 255);
+            PanelAggiungiSito.GetComponent<PnlAggiungiSito>().InputDataLongitudineText.GetComponent<Text>().color = (!System.Text.RegularExpressions.Regex.IsMatch(longitudine, @"^-?\d+\,\d+$", System.Text.RegularExpressions.RegexOptions.IgnoreCase)) ? new Color32(255, 0, 0, 255) : new Color32(50, 50, 50, 255); 
         }
     }
 }

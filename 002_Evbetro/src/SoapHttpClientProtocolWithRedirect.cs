@@ -44,6 +44,7 @@ public class SoapHttpClientProtocolWithRedirect : SoapHttpClientProtocol
               this.Url = (new Uri(uri, oResponse.Headers["Location"])).ToString();
               break;
         }
+        oResponse.Close();
         return;
     }
 }

@@ -51,19 +51,23 @@ namespace Evbetro.Tests
             PlayerRun.Query(data, "UPDATE ScubaDive SET AirTemperature = 24.5, Note = @p0 WHERE ID = 1", "Vista una \"cernia\"");
             List<string> before = Dump(data);
 
-            // Backup written; cancelled dialogs and files that are not a backup leave the data and say so.
-            string notJson = data + ".txt", notBackup = data + "-other.json";
+            // Backup written, and one that cannot be written says so; cancelled dialogs and files that are missing or not a
+            // backup leave the data and say so.
+            string notJson = data + ".txt", notBackup = data + "-other.json", missing = data + "-missing.json";
             File.WriteAllText(notJson, "non un backup");
             File.WriteAllText(notBackup, "{\"Subacquei\":[]}");
-            output = PlayerRun.Run(new[] { "send AppManager BackUp", copy, "send AppManager BackUp", "cancel", "send AppManager Restore", "cancel",
-                "frames 2", "show StatusText" }.Concat(Restore(notJson)).Concat(Restore(notBackup)), data);
+            output = PlayerRun.Run(new[] { "send AppManager BackUp", copy, "send AppManager BackUp", "/nonexistent/backup.json", "show StatusText",
+                "show PanelBlocker", "send AppManager BackUp", "cancel", "send AppManager Restore", "cancel",
+                "frames 2", "show StatusText" }.Concat(Restore(notJson)).Concat(Restore(notBackup)).Concat(Restore(missing)).Concat(new[] { "show PanelBlocker" }), data);
             Assert.DoesNotContain("Exception", output);
             Assert.Equal(before, Dump(data));
             string[] restores = output.Split(new[] { "Load Backup" }, StringSplitOptions.None);
-            Assert.Equal(4, restores.Length);
+            Assert.Equal(5, restores.Length);
+            PlayerRun.InOrder(restores[0], "Text.text = Backup corrotto", "PanelBlocker active=false");
             Assert.DoesNotContain("Ripristino", restores[1]);
             Assert.Contains("Text.text = Backup corrotto", restores[2]);
             Assert.Contains("Text.text = Backup corrotto", restores[3]);
+            PlayerRun.InOrder(restores[4], "Text.text = Backup corrotto", "PanelBlocker active=false");
             Assert.Equal("24.5", (string)JObject.Parse(File.ReadAllText(copy))["ScubaDive"][0]["AirTemperature"]);
 
             // That backup restored into another fresh folder gives back the same rows.

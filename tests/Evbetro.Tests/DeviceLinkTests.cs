@@ -65,7 +65,7 @@ public class DeviceLinkTests
     /// LD_PRELOAD=stubs/device/ptyshim.so.
     /// </summary>
     [Fact]
-    public void XModemProtocolReceivingTwoPacketsAndEotYieldsTheJoinedData()
+    public void XModemProtocolReceivingTwoPacketsAndEotYieldsTheJoinedDataOnceEachTime()
     {
         // As a dive download: a two-byte length, then the data (600 bytes: two packets).
         var data = Enumerable.Range(0, 600).Select(i => (byte)i).ToList();
@@ -90,20 +90,35 @@ public class DeviceLinkTests
                     xModem.ReceiveEnd += (s, e) => ended = true;
                     xModem.Receive();
 
-                    UnitySerialPort.ParseSerialData(new XModemPacket(1, transfer.Take(512).ToList(), PacketType.PacketLen512).Serialize().ToList());
+                    // Block 1 comes twice, as when the device missed our ACK: acknowledged again, kept once.
+                    var first = new XModemPacket(1, transfer.Take(512).ToList(), PacketType.PacketLen512).Serialize().ToList();
+                    UnitySerialPort.ParseSerialData(first);
+                    UnitySerialPort.ParseSerialData(first);
                     UnitySerialPort.ParseSerialData(new XModemPacket(2, transfer.Skip(512).ToList(), PacketType.PacketLen512).Serialize().ToList());
                     UnitySerialPort.ParseSerialData(new List<byte> { XModemProtocol.EOT });
 
                     Assert.True(ended);
                     xModem.DeStuffingResult();
                     Assert.Equal(data, xModem.DataReceived);
+
+                    // A second transfer on the same object.
+                    ended = false;
+                    xModem.Receive();
+                    UnitySerialPort.ParseSerialData(new XModemPacket(1, new List<byte> { 0x01, 0x00, 0x2A }, PacketType.PacketLen512).Serialize().ToList());
+                    UnitySerialPort.ParseSerialData(new List<byte> { XModemProtocol.EOT });
+
+                    Assert.True(ended);
+                    xModem.DeStuffingResult();
+                    Assert.Equal(new byte[] { 0x2A }, xModem.DataReceived);
                 }
 
                 var replies = new List<byte>();
                 var buffer = new byte[16];
-                while (replies.Count < 3)
+                while (replies.Count < 6)
                     replies.AddRange(buffer.Take(device.Read(buffer, 0, buffer.Length)));
-                Assert.Equal(new byte[] { XModemProtocol.ACK, XModemProtocol.ACK, XModemProtocol.ACK }, replies);
+                Thread.Sleep(200);
+                Assert.Equal(Enumerable.Repeat(XModemProtocol.ACK, 6), replies);
+                Assert.Equal(0, device.BytesToRead);
             }
         }
         finally

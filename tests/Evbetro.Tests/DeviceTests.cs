@@ -181,6 +181,32 @@ namespace Evbetro.Tests
         }
     }
 
+    public class DeviceLostDuringDownloadTests
+    {
+        [Fact]
+        public void ADeviceThatStopsAnsweringMidDownloadEndsTheSyncAsInterrupted()
+        {
+            using (DiveComputerRun computer = new DiveComputerRun(900))
+            {
+                // The stand-in stops answering as soon as the first dive is asked for.
+                Thread stop = new Thread(() =>
+                {
+                    for (int i = 0; i < 1000 && !computer.Log.Contains("dive "); i++)
+                        Thread.Sleep(20);
+                    computer.Stop();
+                });
+                stop.Start();
+                string output = PlayerRun.Run(new[] { "wait 7", "send AppManager CommitSynch", "wait 6",
+                    "show PanelSincronizza/btnPulsante/Text", "show IconaDeviceDisconnesso" }, port: computer.Port).Replace("\r", "");
+                stop.Join();
+
+                Assert.DoesNotContain("InvalidCastException", output);
+                // The sync is over, so the device poll runs again and finds the device gone.
+                PlayerRun.InOrder(output, "Text active=true inHierarchy=true\nText.text = OK", "IconaDeviceDisconnesso active=true");
+            }
+        }
+    }
+
     public class DeviceSettingsTests
     {
         static string RunWithDevice(DiveComputerRun computer, params string[] commands)

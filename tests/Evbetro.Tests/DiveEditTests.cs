@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -102,6 +103,10 @@ namespace Evbetro.Tests
                 "Meteo", "Poco nuvoloso", "Visibilità", "Scarsa", "Corrente", "Moderata", "Mix 1 %o2/PPO2", "21% / 1,4", "Note",
                 "Bella immersione" })
                 Assert.Contains("\n" + shown + "\n", "\n" + text + "\n");
+
+            // On a system whose culture writes a decimal point, the air temperature keeps its value.
+            PlayerRun.Run(print, data, env: new Dictionary<string, string> { { "LANG", "en_US.UTF-8" } });
+            Assert.Contains("\n24.5 °C\n", "\n" + PdfText(Directory.GetFiles(pdf).OrderBy(File.GetLastWriteTimeUtc).Last()) + "\n");
         }
 
         [Fact]

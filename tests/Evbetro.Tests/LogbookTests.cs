@@ -106,13 +106,13 @@ namespace Evbetro.Tests
             Assert.Equal("[\"02/07/2017 10:15\",\"---\",\"50,0\",\"71,6\",\"147\",1,0,1]", new JArray(charts[4].Skip(1)).ToString(Formatting.None));
             JArray tissues = JArray.Parse("[" + (string)Calls(output, "aggiornaDatiGrafico2").Single()[0] + "]");
             Assert.Equal("3.70 10", tissues[0]["maxtissuevalue"] + " " + tissues.Count);
-            Assert.Equal(3.69, (double)tissues[1]["column-1"]);
+            Assert.Equal(3.70, (double)tissues[1]["column-1"]);
             PlayerRun.InOrder(output, Label("Durata", "00:19:10"), Label("ProfonditaMax", "40,0 m"), Label("TemperaturaMin", "13,0 °C"),
                 "If_NomeSub active=true inHierarchy=true\nInputField.text = Mario Rossi", "Gas_1 active=true inHierarchy=false\nText.text = 21% - 1,4 PPO2",
-                // 12:40 into the dive, at 33.6 m on the ascent: in deco, first stop 3 m, deep stop 20 m.
-                Label("lblProfondita", "33,6 m"), Label("lblTempoImmersione", "00:12:40"), Label("titTempoNDL", "Tempo totale"),
+                // Point 150 is 12:30 into the dive, at 35.2 m on the ascent: in deco, first stop 3 m, deep stop 20 m.
+                Label("lblProfondita", "35,2 m"), Label("lblTempoImmersione", "00:12:30"), Label("titTempoNDL", "Tempo totale"),
                 Label("lblTempoNDL", "12 min."), Label("lblProssimaSosta", "3 m - 1 min."), Label("lblProssimaSostaProfonda", "20 m - 2 min."),
-                // 6:45, at 40 m: still no-stop.
+                // 6:40, at 40 m: still no-stop.
                 Label("titTempoNDL", "Tempo NDL"), Label("lblTempoNDL", "2 min."), Label("lblProssimaSosta", "---"),
                 "BtnReset active=true", "BtnReset active=false",
                 // Nitrox: the second gas after the switch.

@@ -79,7 +79,7 @@ namespace Evbetro.Tests
                 "type InputDataLongitudine 9,21", "send BtnSalvaSito SaveDataSito",
                 "send AppManager OpenPopup PanelAggiungiSito", "type InputFieldNomeSito Elba", "type InputDataLatitudine 42.8",
                 "send BtnSalvaSito SaveDataSito", "show PanelAggiungiSito", "show InputDataLatitudineText", "show InputDataLongitudineText",
-                "type InputDataLongitudine est", "send BtnSalvaSito SaveDataSito", "show PanelAggiungiSito", "show InputDataLongitudineText",
+                "type InputDataLongitudine est,ovest", "send BtnSalvaSito SaveDataSito", "show PanelAggiungiSito", "show InputDataLongitudineText",
                 "type InputDataLongitudine 10.2", "send BtnSalvaSito SaveDataSito", "show PanelAggiungiSito", "show PanelListaSiti/GrigliaSiti");
             PlayerRun.InOrder(output, "PanelAggiungiSito active=true", "Text.color = RGBA(50, 50, 50, 255)", "Text.color = RGBA(255, 0, 0, 255)",
                 "PanelAggiungiSito active=true", "Text.color = RGBA(255, 0, 0, 255)", "PanelAggiungiSito active=false",

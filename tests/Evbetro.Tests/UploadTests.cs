@@ -39,7 +39,8 @@ namespace Evbetro.Tests
                 }
             Assert.Contains("PRIMO OK BB01: 121 samples, max depth 60", output);
             string[] files = Directory.GetFiles(dives);
-            Assert.NotEmpty(files);
+            // One click, one upload.
+            Assert.Single(files);
             foreach (string file in files)
             {
                 XElement dive = XDocument.Load(file).Root.Element("dive");

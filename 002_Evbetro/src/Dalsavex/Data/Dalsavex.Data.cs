@@ -182,8 +182,14 @@ namespace Dalsavex.Data
             }
 
             DB.Open();
-            dt = DB.GetDataTable(sSql);
-            DB.Close();
+            try
+            {
+                dt = DB.GetDataTable(sSql);
+            }
+            finally
+            {
+                DB.Close();
+            }
 
             // When nothing matches, the previous row (or the empty schema row) is kept, and
             // FromRecToObject still runs on it.
@@ -225,8 +231,9 @@ namespace Dalsavex.Data
             {
                 // A key above zero is written as a number, for example id=42. Any other key is
                 // written as quoted text.
-                if (Convert.ToInt32(Key) > 0)
-                    return (string.Format("{0}={1}", Tablekey, DB.DBFormat.NumToDb(Convert.ToInt64(Key))));
+                long nKey;
+                if (long.TryParse(Key, out nKey) && nKey > 0)
+                    return (string.Format("{0}={1}", Tablekey, DB.DBFormat.NumToDb(nKey)));
                 else
                     return (string.Format("{0}={1}", Tablekey, DB.DBFormat.TextToDb(Key)));
             }
@@ -257,41 +264,46 @@ namespace Dalsavex.Data
                 DataTable dtable = null;
 
                 DB.Open();
-                FromObjToRec();
-                
-                // A null key, or a key equal to int.MinValue as text, is how an unsaved object is
-                // recognised.
-                if (Key == null || Key == int.MinValue.ToString())
+                try
                 {
-                    IsNew = true;
-                }
-                else
-                {
-                    // Only the first column is selected; this query is used just to decide between
-                    // insert and update.
-                    sQuery = string.Format("select {0} from {1} where {2}", moRiga.Keys.ToList()[0],Tablename, WhereCondition);
-                    dtable = DB.ExecuteQuery(sQuery);
-                    // The query result is tested only for null, not for row count, to pick insert.
-                    if (dtable == null)
+                    FromObjToRec();
+
+                    // A null key, or a key equal to int.MinValue as text, is how an unsaved object is
+                    // recognised.
+                    if (Key == null || Key == int.MinValue.ToString())
+                    {
                         IsNew = true;
+                    }
                     else
-                        IsNew = false;
+                    {
+                        // Only the first column is selected; this query is used just to decide between
+                        // insert and update.
+                        sQuery = string.Format("select {0} from {1} where {2}", moRiga.Keys.ToList()[0],Tablename, WhereCondition);
+                        dtable = DB.ExecuteQuery(sQuery);
+                        // The query result is tested only for null, not for row count, to pick insert.
+                        if (dtable == null)
+                            IsNew = true;
+                        else
+                            IsNew = false;
+                    }
+
+                    // An empty string means there was nothing to update, so no statement is sent.
+                    sQuery = BuildUpdateQuery(IsNew);
+
+                    if(!string.IsNullOrEmpty(sQuery)) DB.ExecuteQuery(sQuery);
+
+                    // With an autoincrement key, the generated ID is read back before Close and pushed
+                    // into the object.
+                    if (IsNew & isPkIdentity)
+                    {
+                        moRiga[Tablekey] = DB.LastInsertRowId();
+                        FromRecToObject();
+                    }
                 }
-
-                // An empty string means there was nothing to update, so no statement is sent.
-                sQuery = BuildUpdateQuery(IsNew);
-                
-                if(!string.IsNullOrEmpty(sQuery)) DB.ExecuteQuery(sQuery);
-
-                // With an autoincrement key, the generated ID is read back before Close and pushed
-                // into the object.
-                if (IsNew & isPkIdentity)
+                finally
                 {
-                    moRiga[Tablekey] = DB.LastInsertRowId();
-                    FromRecToObject();
+                    DB.Close();
                 }
-
-                DB.Close();
                 try
                 {
                     // Reloading after saving refreshes the object with whatever the database now
@@ -375,9 +387,11 @@ namespace Dalsavex.Data
                         switch (pi.PropertyType.Name)
                         {
                             // For nullable types, the inner type is found by searching the full
-                            // type name. Types other than those listed are written as null.
+                            // type name. No value, and types other than those listed, are written as null.
                             case "Nullable`1":
-                                if (pi.PropertyType.FullName.Contains("Int32")) 
+                                if (moRiga[sField] == null || moRiga[sField] is DBNull)
+                                    c.Append(" null,");
+                                else if (pi.PropertyType.FullName.Contains("Int32")) 
                                     c.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToInt32(moRiga[sField])));
                                 else if (pi.PropertyType.FullName.Contains("Int64")) 
                                     c.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToInt64(moRiga[sField])));
@@ -506,7 +520,9 @@ namespace Dalsavex.Data
                 switch (pi.PropertyType.Name)
                 {
                     case "Nullable`1":
-                        if (pi.PropertyType.FullName.Contains("Int32"))
+                        if (moRiga[sField] == null || moRiga[sField] is DBNull)
+                            c.Append(" null,");
+                        else if (pi.PropertyType.FullName.Contains("Int32"))
                             c.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToInt32(moRiga[sField])));
                         else if (pi.PropertyType.FullName.Contains("Int64"))
                             c.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToInt64(moRiga[sField])));
@@ -631,9 +647,21 @@ namespace Dalsavex.Data
             switch (pi.PropertyType.Name)
             {
                 case "Nullable`1":
-                    // Nullable properties are always written as NULL in an UPDATE, whatever value
-                    // the row holds.
-                    sqlSnippet = string.Format(" {0}=NULL,", Fieldname);
+                    // A nullable property with no value is written as NULL, a value by its inner type.
+                    if (moRiga[Fieldname] == null || moRiga[Fieldname] is DBNull)
+                        sqlSnippet = string.Format(" {0}=NULL,", Fieldname);
+                    else if (pi.PropertyType.FullName.Contains("Int32"))
+                        sqlSnippet = string.Format(" {0}={1},", Fieldname, DB.DBFormat.NumToDb(Convert.ToInt32(moRiga[Fieldname])));
+                    else if (pi.PropertyType.FullName.Contains("Int64"))
+                        sqlSnippet = string.Format(" {0}={1},", Fieldname, DB.DBFormat.NumToDb(Convert.ToInt64(moRiga[Fieldname])));
+                    else if (pi.PropertyType.FullName.Contains("Double") || pi.PropertyType.FullName.Contains("Float") || pi.PropertyType.FullName.Contains("Single"))
+                        sqlSnippet = string.Format(" {0}={1},", Fieldname, DB.DBFormat.NumToDb(Convert.ToDouble(moRiga[Fieldname])));
+                    else if (pi.PropertyType.FullName.Contains("Boolean"))
+                        sqlSnippet = string.Format(" {0}={1},", Fieldname, DB.DBFormat.BoolToDb(Convert.ToBoolean(moRiga[Fieldname])));
+                    else if (pi.PropertyType.FullName.Contains("DateTime"))
+                        sqlSnippet = string.Format(" {0}={1},", Fieldname, DB.DBFormat.DateTodb(Convert.ToString(moRiga[Fieldname]), false));
+                    else
+                        sqlSnippet = string.Format(" {0}=NULL,", Fieldname);
                     break;
                 case "String":
                     sqlSnippet = string.Format(" {0}={1},", Fieldname, DB.DBFormat.TextToDb(moRiga[Fieldname].ToString()));

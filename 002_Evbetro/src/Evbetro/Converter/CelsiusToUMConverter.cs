@@ -73,7 +73,7 @@ namespace Evbetro.Converter
                     format = "N1"; // Formato Numerico, una cifra decimale di precisione.
 
                 // Leggo il valore e ridefinisco il separatore decimale
-                float number = System.Convert.ToSingle(value.ToString().Replace(".", CultureInfo.InvariantCulture.NumberFormat.NumberDecimalSeparator));
+                float number = System.Convert.ToSingle(value.ToString().Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator));
 
                 // Converto nella unita' di misura di default
                 switch (umDefault)

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Evbetro.Algo.Converter;
 using Evbetro.Data;
 
@@ -90,18 +91,18 @@ namespace Evbetro.Converter
                 }
 
                 // Prendo il valore, lo converto a float sostituendo un'eventuale virgola con un punto.
-                float number = System.Convert.ToSingle(value.ToString().Replace(",", "."));
+                float number = System.Convert.ToSingle(value.ToString().Replace(",", "."), CultureInfo.InvariantCulture);
                 switch (umDefault)
                 {
                     case DepthUMType.DmSw:
                         converted = number.ToString(format);
                         break;
                     case DepthUMType.MtSw:
-                        // The depth reaches DepthConverter as an int parsed from the float's text.
-                        converted = DepthConverter.DmSWToMtSw(int.Parse(number.ToString())).ToString(format);
+                        // The depth reaches DepthConverter as the nearest whole decimetre.
+                        converted = DepthConverter.DmSWToMtSw((int)Math.Round(number)).ToString(format);
                         break;
                     case DepthUMType.FootSw:
-                        converted = DepthConverter.DmSWToFootSw(int.Parse(number.ToString())).ToString(format);
+                        converted = DepthConverter.DmSWToFootSw((int)Math.Round(number)).ToString(format);
                         break;
 
                     default:

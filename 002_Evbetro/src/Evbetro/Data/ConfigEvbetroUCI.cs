@@ -40,8 +40,14 @@ namespace Evbetro.Data
             try
             {
                 db.Open();
-                dr = db.GetDataRow(sSql);
-                db.Close();
+                try
+                {
+                    dr = db.GetDataRow(sSql);
+                }
+                finally
+                {
+                    db.Close();
+                }
 
                 // No row means no configuration was found, and the fields are left untouched.
                 if (dr != null && !object.ReferenceEquals(dr, DBNull.Value))

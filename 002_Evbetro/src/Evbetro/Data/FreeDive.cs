@@ -334,8 +334,14 @@ namespace Evbetro.Data
 				// The LEFT JOINs keep dives whose site or device has no matching row; for those
 				// dives the name and coordinate columns come back null. The serial goes through
 				// TextToDb so it enters the SQL as a text literal.
-				Globals.ConnectedDevice.DtFree = Globals.Db.GetDataTable("SELECT FreeDive.ID, ID_Sito, ID_Subacqueo, FreeDive.NomeSub, ProgressiveNumber, DiveType, DiveStart, DiveLenghtTicks, Weather, AirTemperature, Current, Visibility, Note, Device.name, Siti.nome_sito, Siti.latitudine, Siti.longitudine FROM FreeDive LEFT JOIN Siti ON FreeDive.ID_Sito = Siti.ID LEFT JOIN Device ON FreeDive.ID_Device = Device.serial_number  WHERE FreeDive.ID_Device=" + Globals.Db.DBFormat.TextToDb(Globals.ConnectedDevice.msserial_number) + " ORDER BY ProgressiveNumber DESC");
-				Globals.Db.Close();
+				try
+				{
+					Globals.ConnectedDevice.DtFree = Globals.Db.GetDataTable("SELECT FreeDive.ID, ID_Sito, ID_Subacqueo, FreeDive.NomeSub, ProgressiveNumber, DiveType, DiveStart, DiveLenghtTicks, Weather, AirTemperature, Current, Visibility, Note, Device.name, Siti.nome_sito, Siti.latitudine, Siti.longitudine FROM FreeDive LEFT JOIN Siti ON FreeDive.ID_Sito = Siti.ID LEFT JOIN Device ON FreeDive.ID_Device = Device.serial_number  WHERE FreeDive.ID_Device=" + Globals.Db.DBFormat.TextToDb(Globals.ConnectedDevice.msserial_number) + " ORDER BY ProgressiveNumber DESC");
+				}
+				finally
+				{
+					Globals.Db.Close();
+				}
 				if (Globals.isDebug)
 				{
 					UnityEngine.Debug.Log(Globals.ConnectedDevice.DtFree.Rows.Count+" record Free Dive");
@@ -372,8 +378,14 @@ namespace Evbetro.Data
 			{
 
 				db.Open ();
-				dtr = db.GetDataRow(sql);
-				db.Close ();
+				try
+				{
+					dtr = db.GetDataRow(sql);
+				}
+				finally
+				{
+					db.Close ();
+				}
 
 				// Only the ID is read here. The whole record is then fetched again through the ID
 				// constructor.

@@ -333,8 +333,14 @@ namespace Evbetro.Data
 				// The LEFT JOINs keep dives whose site or device has no matching row; for those
 				// dives the name and coordinate columns come back null. The serial goes through
 				// TextToDb so it enters the SQL as a text literal.
-				Globals.ConnectedDevice.DtGauge = Globals.Db.GetDataTable("SELECT GaugeDive.ID, ID_Sito, ID_Subacqueo, GaugeDive.NomeSub, ProgressiveNumber, DiveType, DiveStart, DiveLenghtTicks, Weather, AirTemperature, Current, Visibility, Note, Device.name, Siti.nome_sito, Siti.latitudine, Siti.longitudine FROM GaugeDive LEFT JOIN Siti ON GaugeDive.ID_Sito = Siti.ID LEFT JOIN Device ON GaugeDive.ID_Device = Device.serial_number  WHERE GaugeDive.ID_Device=" + Globals.Db.DBFormat.TextToDb(Globals.ConnectedDevice.msserial_number) + " ORDER BY ProgressiveNumber DESC");
-				Globals.Db.Close();
+				try
+				{
+					Globals.ConnectedDevice.DtGauge = Globals.Db.GetDataTable("SELECT GaugeDive.ID, ID_Sito, ID_Subacqueo, GaugeDive.NomeSub, ProgressiveNumber, DiveType, DiveStart, DiveLenghtTicks, Weather, AirTemperature, Current, Visibility, Note, Device.name, Siti.nome_sito, Siti.latitudine, Siti.longitudine FROM GaugeDive LEFT JOIN Siti ON GaugeDive.ID_Sito = Siti.ID LEFT JOIN Device ON GaugeDive.ID_Device = Device.serial_number  WHERE GaugeDive.ID_Device=" + Globals.Db.DBFormat.TextToDb(Globals.ConnectedDevice.msserial_number) + " ORDER BY ProgressiveNumber DESC");
+				}
+				finally
+				{
+					Globals.Db.Close();
+				}
 				if(Globals.isDebug)
 				{
 					UnityEngine.Debug.Log(Globals.ConnectedDevice.DtGauge.Rows.Count+" record Gauge Dive");
@@ -372,8 +378,14 @@ namespace Evbetro.Data
 			{
 
 				db.Open ();
-				dtr = db.GetDataRow(sql);
-				db.Close ();
+				try
+				{
+					dtr = db.GetDataRow(sql);
+				}
+				finally
+				{
+					db.Close ();
+				}
 
 				// Only the ID is read here. The whole record is then fetched again through the ID
 				// constructor.

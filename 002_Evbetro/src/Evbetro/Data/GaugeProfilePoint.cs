@@ -234,8 +234,14 @@ namespace Evbetro.Data
 			{
 
 				db.Open ();
-				dtr = db.GetDataRow(sql);
-				db.Close ();
+				try
+				{
+					dtr = db.GetDataRow(sql);
+				}
+				finally
+				{
+					db.Close ();
+				}
 
 				if(dtr != null && !object.ReferenceEquals(dtr, DBNull.Value))
 				{

@@ -68,8 +68,14 @@ namespace Evbetro.Data
         {
             Globals.Db.Open();
             // Replaces Globals.DtLingue with every language, ordered by ascending ID.
-            Globals.DtLingue = Globals.Db.GetDataTable("SELECT ID, lingua FROM Lingue ORDER BY ID");
-            Globals.Db.Close();
+            try
+            {
+                Globals.DtLingue = Globals.Db.GetDataTable("SELECT ID, lingua FROM Lingue ORDER BY ID");
+            }
+            finally
+            {
+                Globals.Db.Close();
+            }
         }
 
         public static bool RisultaUtilizzato(DB db, int ID)
@@ -99,10 +105,14 @@ namespace Evbetro.Data
             try
             {
                 db.Open();
-
-                dr = db.GetDataRow(sQry);
-
-                db.Close();
+                try
+                {
+                    dr = db.GetDataRow(sQry);
+                }
+                finally
+                {
+                    db.Close();
+                }
 
                 if (dr != null && !ReferenceEquals(dr, DBNull.Value))
                 {

@@ -427,9 +427,15 @@ namespace Evbetro.Data
                 // Current is written as [Current] because CURRENT is an SQL keyword. The LEFT JOIN
                 // on Siti keeps dives that have no matching site; for those, nome_sito, latitudine
                 // and longitudine come back null.
-                Globals.ConnectedDevice.DtScuba = Globals.Db.GetDataTable("SELECT ScubaDive.ID, ID_Sito, ID_Subacqueo, ScubaDive.NomeSub, ProgressiveNumber, DiveType, DiveStart, DiveLenghtTicks, Weather, AirTemperature, [Current], Visibility, CNSStart, Rgbm_Enne, LvlAltitudine, LvlSafetyFactor, DeepStopEnabled, MixPercOssigenoSerialize, MixPPO2MaxSerialize, SurfaceTimeTicks, PMaxPrecedente, PTissueStartSerialize, Note, ID_Device, Siti.nome_sito, Siti.latitudine, Siti.longitudine FROM ScubaDive LEFT JOIN Siti ON ScubaDive.ID_Sito = Siti.ID LEFT JOIN Device ON ScubaDive.ID_Device = Device.serial_number " +
-                    " WHERE ScubaDive.ID_Device=" + Globals.Db.DBFormat.TextToDb(Globals.ConnectedDevice.msserial_number) + " ORDER BY ProgressiveNumber DESC");
-                Globals.Db.Close();
+                try
+                {
+                    Globals.ConnectedDevice.DtScuba = Globals.Db.GetDataTable("SELECT ScubaDive.ID, ID_Sito, ID_Subacqueo, ScubaDive.NomeSub, ProgressiveNumber, DiveType, DiveStart, DiveLenghtTicks, Weather, AirTemperature, [Current], Visibility, CNSStart, Rgbm_Enne, LvlAltitudine, LvlSafetyFactor, DeepStopEnabled, MixPercOssigenoSerialize, MixPPO2MaxSerialize, SurfaceTimeTicks, PMaxPrecedente, PTissueStartSerialize, Note, ID_Device, Siti.nome_sito, Siti.latitudine, Siti.longitudine FROM ScubaDive LEFT JOIN Siti ON ScubaDive.ID_Sito = Siti.ID LEFT JOIN Device ON ScubaDive.ID_Device = Device.serial_number " +
+                        " WHERE ScubaDive.ID_Device=" + Globals.Db.DBFormat.TextToDb(Globals.ConnectedDevice.msserial_number) + " ORDER BY ProgressiveNumber DESC");
+                }
+                finally
+                {
+                    Globals.Db.Close();
+                }
             }
 
             // The device is checked again here because the query block above is skipped when no
@@ -467,10 +473,14 @@ namespace Evbetro.Data
             try
             {
                 db.Open();
-
-                dr = db.GetDataRow(sQry);
-
-                db.Close();
+                try
+                {
+                    dr = db.GetDataRow(sQry);
+                }
+                finally
+                {
+                    db.Close();
+                }
 
                 if (dr != null && !ReferenceEquals(dr, DBNull.Value))
                 {

@@ -159,12 +159,15 @@ namespace Evbetro.Data {
         public static void fillSubacquei()
         {
             Globals.Db.Open();
-
-            string sql = @"SELECT ID, nome, cognome, Dan_ID, Dan_Password FROM Subacquei ORDER BY nome";
-
-            Globals.DtSubacquei = Globals.Db.GetDataTable(sql);
-
-            Globals.Db.Close();
+            try
+            {
+                string sql = @"SELECT ID, nome, cognome, Dan_ID, Dan_Password FROM Subacquei ORDER BY nome";
+                Globals.DtSubacquei = Globals.Db.GetDataTable(sql);
+            }
+            finally
+            {
+                Globals.Db.Close();
+            }
         }
 
         #endregion Metodi predefiniti
@@ -200,8 +203,14 @@ namespace Evbetro.Data {
             try
             {
                 db.Open();
-                dr = db.GetDataRow(sql);
-                db.Close();
+                try
+                {
+                    dr = db.GetDataRow(sql);
+                }
+                finally
+                {
+                    db.Close();
+                }
 
                 if (dr != null && !object.ReferenceEquals(dr, DBNull.Value))
                 {

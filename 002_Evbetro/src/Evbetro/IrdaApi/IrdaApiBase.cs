@@ -1712,8 +1712,7 @@ namespace Evbetro.IrdaApi
                     }
                     else
                     {
-                        // If saving fails, the error is only logged. ConnectedDevice and
-                        // DeviceFound then keep their previous values.
+                        // If saving fails, the error is logged and the header read ends with it.
                         try
                         {
                             _connectedDevice = new Device(Globals.Db);
@@ -1729,6 +1728,7 @@ namespace Evbetro.IrdaApi
                         catch (Exception e)
                         {
                             Debug.LogError(e.Message);
+                            throw;
                         }
                         
                         if (Globals.isDebug)

@@ -693,11 +693,12 @@ namespace ZenFulcrum.EmbeddedBrowser
                 {
                     if (args[0].ToString() != string.Empty && float.Parse((string)args[0]) >= 0)
                     {
-                        // The chart reports a zero-based point index; adding one and scaling by
-                        // _stepPunti gives the table row. Example: point 9 with a step of 2.0 and
-                        // no zoom gives row 20. Indices past the last row are ignored and the
+                        // The chart reports a zero-based point index. Its first two points both
+                        // show the first row, so point n shows row n - 1 scaled by _stepPunti, as
+                        // the charting loop above steps. Example: point 9 with a step of 2.0 and
+                        // no zoom gives row 16. Indices past the last row are ignored and the
                         // previous second chart is sent again.
-                        int indexDeep = this._startIndexComplete + (int)((float.Parse((string)args[0]) + 1) * _stepPunti);
+                        int indexDeep = this._startIndexComplete + (int)(Math.Max(float.Parse((string)args[0]) - 1, 0) * _stepPunti);
                         if (indexDeep < this._dtDetails.Rows.Count)
                         {
                             this._grafico2 = generaGrafico2(indexDeep);
@@ -1171,7 +1172,7 @@ namespace ZenFulcrum.EmbeddedBrowser
                     }
                 }
                 comparer = value.ToString("N2").ToString();
-                returnText.Append("{\"category\": \"0" + (k1) + "\",\"column-1\": " + value.ToString("N2").ToString().Replace(",", ".") + "},");
+                returnText.Append("{\"category\": \"" + k1.ToString("00") + "\",\"column-1\": " + value.ToString("N2").ToString().Replace(",", ".") + "},");
                 k1 = k1 + 1;
             }
             // Strips the last comma; the header entry is always there, so this never runs on an

@@ -59,6 +59,14 @@ namespace Evbetro.IrdaApi.XModem
 
         public byte[] Payload { get; private set; }
 
+        public byte BlockNumber
+        {
+            get
+            {
+                return blockNumber;
+            }
+        }
+
         public int PacketLen
         {
             get

@@ -387,7 +387,8 @@ namespace Evbetro.IrdaApi.XModem
                 // emptied so stale bytes are not taken for the device's C or ACK.
                 CheckPort("Send");
                 
-                // Register on event for received serial port data
+                // Register on event for received serial port data, once however often this is called
+                UnitySerialPort.SerialDataParseEvent -= OnDataReceive;
                 UnitySerialPort.SerialDataParseEvent += OnDataReceive;
 
                 // Discard buffer port
@@ -419,7 +420,8 @@ namespace Evbetro.IrdaApi.XModem
             {
                 CheckPort("Receive");
 
-                // Register on event for received serial port data
+                // Register on event for received serial port data, once however often this is called
+                UnitySerialPort.SerialDataParseEvent -= OnDataReceive;
                 UnitySerialPort.SerialDataParseEvent += OnDataReceive;
 
                 // Discard buffer port
@@ -621,10 +623,11 @@ namespace Evbetro.IrdaApi.XModem
                                     // Stop timeout
                                     this.timerTimeout.Stop();
 
-                                    // Generate XModemPacket
-                                    this.dataRxBuffer.Add(
-                                        new XModemPacket(                                            
-                                            this.rxBuffer.Take((int)this.packetType + 5).ToArray()));
+                                    // Generate XModemPacket; a block sent again because our ACK was lost is acknowledged
+                                    // but not added twice.
+                                    var packet = new XModemPacket(this.rxBuffer.Take((int)this.packetType + 5).ToArray());
+                                    if (this.dataRxBuffer.Count == 0 || this.dataRxBuffer.Last().BlockNumber != packet.BlockNumber)
+                                        this.dataRxBuffer.Add(packet);
                                     // Clearing also drops any bytes past this frame.
                                     this.rxBuffer.Clear();
                                     this.receiveRetryCounter = 0;
@@ -795,10 +798,11 @@ namespace Evbetro.IrdaApi.XModem
                                      // Stop timeout
                                     this.timerTimeout.Stop();
 
-                                    // Generate XModemPacket
-                                    this.dataRxBuffer.Add(
-                                        new XModemPacket(
-                                            this.rxBuffer.Take((int)this.packetType + 5).ToArray()));
+                                    // Generate XModemPacket; a block sent again because our ACK was lost is acknowledged
+                                    // but not added twice.
+                                    var packet = new XModemPacket(this.rxBuffer.Take((int)this.packetType + 5).ToArray());
+                                    if (this.dataRxBuffer.Count == 0 || this.dataRxBuffer.Last().BlockNumber != packet.BlockNumber)
+                                        this.dataRxBuffer.Add(packet);
                                     this.rxBuffer.Clear();
                                     this.receiveRetryCounter = 0;
 
@@ -1045,6 +1049,7 @@ namespace Evbetro.IrdaApi.XModem
                 if (this.sendRetryCounter > SEND_MAX_RETRY_NUMBER)
                 {
                     this.OnTrasmitionError();
+                    return;
                 }
             }
 
