@@ -84,6 +84,17 @@ public class DeviceLinkTests
             {
                 device.Open();
                 port.Open();
+                // What the device has received: each answer, then nothing more.
+                var buffer = new byte[16];
+                Action<int> acks = n =>
+                {
+                    var replies = new List<byte>();
+                    while (replies.Count < n)
+                        replies.AddRange(buffer.Take(device.Read(buffer, 0, buffer.Length)));
+                    Thread.Sleep(200);
+                    Assert.Equal(Enumerable.Repeat(XModemProtocol.ACK, n), replies);
+                    Assert.Equal(0, device.BytesToRead);
+                };
                 using (var xModem = new XModemProtocol(port, PacketType.PacketLen512))
                 {
                     bool ended = false;
@@ -100,6 +111,7 @@ public class DeviceLinkTests
                     Assert.True(ended);
                     xModem.DeStuffingResult();
                     Assert.Equal(data, xModem.DataReceived);
+                    acks(4);
 
                     // A second transfer on the same object.
                     ended = false;
@@ -110,15 +122,8 @@ public class DeviceLinkTests
                     Assert.True(ended);
                     xModem.DeStuffingResult();
                     Assert.Equal(new byte[] { 0x2A }, xModem.DataReceived);
+                    acks(2);
                 }
-
-                var replies = new List<byte>();
-                var buffer = new byte[16];
-                while (replies.Count < 6)
-                    replies.AddRange(buffer.Take(device.Read(buffer, 0, buffer.Length)));
-                Thread.Sleep(200);
-                Assert.Equal(Enumerable.Repeat(XModemProtocol.ACK, 6), replies);
-                Assert.Equal(0, device.BytesToRead);
             }
         }
         finally

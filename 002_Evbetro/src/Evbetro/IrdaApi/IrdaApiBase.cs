@@ -1735,8 +1735,7 @@ namespace Evbetro.IrdaApi
                             Debug.Log("New device Found!");
                     }
 
-                    // Cached for other code to read without another round trip. These are set even
-                    // when the database save failed.
+                    // Cached for other code to read without another round trip.
                     resultReadFW = new IrdaResult<int>((int)_firmware);
                     resultReadSN = new IrdaResult<uint>(_seriaNumber);
                     resultModel = new IrdaResult<byte>(_model);
