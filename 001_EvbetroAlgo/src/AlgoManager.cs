@@ -194,9 +194,7 @@ namespace Evbetro.Algo
         /// </summary>
         public override string ToString()
         {
-            string strRet = "";
-
-            strRet = DiveTime.TotalSeconds.ToString();
+            string strRet = DiveTime.TotalSeconds.ToString();
             strRet += "," + DepthDmSw;
             strRet += "," + DecoLevel;
             strRet += "," + NDLTime.TotalMinutes;
@@ -337,14 +335,14 @@ namespace Evbetro.Algo
             for (int i = 0; i < count; i++)
             {
                 if (depth < DeepStop.First().DepthDmSw + DEEPSTOP_RANGE_DEFINE_MAX &&
-                    depth > DeepStop.First().DepthDmSw + 10)
+                    depth > DeepStop.First().DepthDmSw + DEEPSTOP_RANGE_DEFINE_MIN)
                     deepStopStatus = DeepStopStatus.Define;
                 else
-                    if (depth < DeepStop.First().DepthDmSw + 10 &&
-                        depth > DeepStop.First().DepthDmSw - 10)
+                    if (depth < DeepStop.First().DepthDmSw + DEEPSTOP_RANGE_INSTOP_MAX &&
+                        depth > DeepStop.First().DepthDmSw - DEEPSTOP_RANGE_INSTOP_MIN)
                     deepStopStatus = DeepStopStatus.Execution;
                 else
-                    if (depth < DeepStop.First().DepthDmSw - 10)
+                    if (depth < DeepStop.First().DepthDmSw - DEEPSTOP_RANGE_INSTOP_MIN)
                 {
                     DeepStop = DeepStop.Skip(1).ToList();
                     if (DeepStop.Count > 0)
@@ -358,8 +356,7 @@ namespace Evbetro.Algo
                 case DeepStopStatus.Calculation:
                     if (depth > DEEPSTOP_CALCULATION_ENABLING_DEPTH)
                     {
-                        // Accumulates depth × seconds, so the later division gives the mean depth,
-                        // not a speed.
+                        // Accumulates depth × seconds, so the later division gives the mean depth.
                         deepStopProfonditaDmSWTotale += (int)(depth * time.TotalSeconds);
                         deepStopTempoTotale += time;
                         // This recalculates on every qualifying update while the state stays
@@ -394,7 +391,7 @@ namespace Evbetro.Algo
             TimeSpan stopDuration;
             // Time-weighted mean depth below 180 dmsw. Dividing by zero seconds is impossible
             // here, because this runs only after at least one sample was added.
-            int speed = (int)(deepStopProfonditaDmSWTotale / deepStopTempoTotale.TotalSeconds);
+            int meanDepth = (int)(deepStopProfonditaDmSWTotale / deepStopTempoTotale.TotalSeconds);
             // Each stop lies halfway between the previous depth and the first deco stop, or the
             // surface when there is none. A mean of 400 with no deco gives 200 and 100, and the
             // next stop, 50, is below the 90 minimum and ends the list.
@@ -404,7 +401,7 @@ namespace Evbetro.Algo
                 if (DecoStop.Count > 0)
                 {
                     if (i == 0)
-                        actualDepth = ((speed) + DecoStop.First().DepthDmSw) / 2;
+                        actualDepth = (meanDepth + DecoStop.First().DepthDmSw) / 2;
                     else
                         actualDepth = (DeepStop[i - 1].DepthDmSw + DecoStop.First().DepthDmSw) / 2;
 
@@ -412,7 +409,7 @@ namespace Evbetro.Algo
                 else
                 {
                     if (i == 0)
-                        actualDepth = speed / 2;
+                        actualDepth = meanDepth / 2;
                     else
                         actualDepth = DeepStop[i - 1].DepthDmSw / 2;
                 }
@@ -427,7 +424,7 @@ namespace Evbetro.Algo
                     stopDuration = new TimeSpan(0, 1, 0);
 
                 // Aggiunna tappa profonda
-                if ((int)UmSystem == (int)AlgoUmSystemType.MetricSystem)
+                if (UmSystem == AlgoUmSystemType.MetricSystem)
                     DeepStop.Add(new StopDive(AlgoUmSystemType.MetricSystem, actualDepth, stopDuration, StopType.Deep));
                 else
                     DeepStop.Add(new StopDive(AlgoUmSystemType.ImperialSystem, DepthConverter.DmSWToFootSw(actualDepth), stopDuration, StopType.Deep));
@@ -488,7 +485,7 @@ namespace Evbetro.Algo
                             }
                         }
 
-                        if ((int)UmSystem == (int)AlgoUmSystemType.MetricSystem)
+                        if (UmSystem == AlgoUmSystemType.MetricSystem)
                             decoList.Add(new StopDive(AlgoUmSystemType.MetricSystem, DecoStopDepthDmSw[DecoLevel - i], stopTime, StopType.Decompressive));
                         else
                             decoList.Add(new StopDive(AlgoUmSystemType.ImperialSystem, DecoStopDepthFootSw[DecoLevel - i], stopTime, StopType.Decompressive));

@@ -24,7 +24,7 @@ namespace Evbetro.Algo
                 // Changing the altitude refills the start pressures with 9 equal surface nitrogen
                 // values, one per tissue. Any custom list set earlier is lost.
                 StartPressureN2.Clear();
-                for (int i = 0; i < 9; i++)
+                for (int i = 0; i < TissueManager.DEFAULT_TISSUE_NUMBER; i++)
                     StartPressureN2.Add(Altitudine.Get_Algo_phN2(_altitude));
             }
         }
