@@ -1031,7 +1031,7 @@ namespace Evbetro.IrdaApi
 
                     // The year takes two bytes, then month, day, hour, minute and second, one byte
                     // each. That is 7 payload bytes in total.
-                    var yaer = minProtPayloadReceive.LEndTo<ushort>();
+                    var year = minProtPayloadReceive.LEndTo<ushort>();
                     var month = minProtPayloadReceive[2];
                     var day = minProtPayloadReceive[3];
                     var hour = minProtPayloadReceive[4];
@@ -1041,7 +1041,7 @@ namespace Evbetro.IrdaApi
                     // DateTime throws on out-of-range fields, such as month 0 or day 32. A clock
                     // that is unset or corrupt therefore ends the coroutine with that exception,
                     // not with a result.
-                    var date = new DateTime(yaer, month, day, hour, min, sec);
+                    var date = new DateTime(year, month, day, hour, min, sec);
 
                     result = new IrdaResult<DateTime>(date);
 
@@ -1630,7 +1630,7 @@ namespace Evbetro.IrdaApi
             var testResult = new IrdaResult<IEnumerable<byte>>(false);
             ushort _firmware = 0;
             Byte _model = 0;
-            uint _seriaNumber = 0;
+            uint _serialNumber = 0;
             bool error = false;
 
             // Gestione eccezioni
@@ -1686,7 +1686,7 @@ namespace Evbetro.IrdaApi
                     {
                         _firmware = (ushort)(payloadReceive[6] << 8 | payloadReceive[5]);
                         _model = payloadReceive[4];
-                        _seriaNumber = (uint)payloadReceive[3] << 24 | (uint)payloadReceive[2] << 16 | (uint)payloadReceive[1] << 8 | (uint)payloadReceive[0];
+                        _serialNumber = (uint)payloadReceive[3] << 24 | (uint)payloadReceive[2] << 16 | (uint)payloadReceive[1] << 8 | (uint)payloadReceive[0];
                     }
                     catch (Exception)
                     {
@@ -1694,7 +1694,7 @@ namespace Evbetro.IrdaApi
                     }
 
                     //controlla se il dispositivo è già nel DB, in questo caso non ne crea uno nuovo
-                    Device _connectedDevice = Device.GetBySerialNumber(Globals.Db, _seriaNumber.ToString(), _model);
+                    Device _connectedDevice = Device.GetBySerialNumber(Globals.Db, _serialNumber.ToString(), _model);
 
                     if (_connectedDevice != null)
                     {
@@ -1717,9 +1717,9 @@ namespace Evbetro.IrdaApi
                         {
                             _connectedDevice = new Device(Globals.Db);
                             _connectedDevice.msfw_version = _firmware.ToString();
-                            _connectedDevice.msserial_number = _seriaNumber.ToString();
+                            _connectedDevice.msserial_number = _serialNumber.ToString();
                             _connectedDevice.mnmodel_type = _model;
-                            _connectedDevice.msname = _seriaNumber.ToString();
+                            _connectedDevice.msname = _serialNumber.ToString();
                             _connectedDevice.msultima_sincronizzazione = DateTime.Now.ToString();
                             _connectedDevice.Save();
                             Globals.ConnectedDevice = _connectedDevice;
@@ -1736,8 +1736,8 @@ namespace Evbetro.IrdaApi
                     }
 
                     // Cached for other code to read without another round trip.
-                    resultReadFW = new IrdaResult<int>((int)_firmware);
-                    resultReadSN = new IrdaResult<uint>(_seriaNumber);
+                    resultReadFW = new IrdaResult<int>(_firmware);
+                    resultReadSN = new IrdaResult<uint>(_serialNumber);
                     resultModel = new IrdaResult<byte>(_model);
 
                     // Download Header Logbook, se ottiene risposta completa, decodifica, 
