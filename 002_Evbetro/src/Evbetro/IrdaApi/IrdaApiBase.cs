@@ -638,15 +638,15 @@ namespace Evbetro.IrdaApi
                         {
                             List<HeaderMiniRaw> listHeadersRaw = new List<HeaderMiniRaw>();
 
-                            // The record length is RD_HIST_MAXDEPTH, which is 0x17, or 23 bytes.
+                            // The record length is HEADER_MIN_RAW_DIMENSION, or 23 bytes.
                             // For example, 50 bytes give 2 headers, and the 4 trailing bytes are
                             // ignored.
-                            for (int i = 0, count = xModemDataReceive.Count() / RD_HIST_MAXDEPTH; i < count; i++)
+                            for (int i = 0, count = xModemDataReceive.Count() / HeaderMiniRaw.HEADER_MIN_RAW_DIMENSION; i < count; i++)
                             {
-                                listHeadersRaw.Add(new HeaderMiniRaw(xModemDataReceive.Take(RD_HIST_MAXDEPTH)));
+                                listHeadersRaw.Add(new HeaderMiniRaw(xModemDataReceive.Take(HeaderMiniRaw.HEADER_MIN_RAW_DIMENSION)));
                                 // Drops the record just taken. The list is rebuilt each pass, so
                                 // cost grows with the number of records.
-                                xModemDataReceive = xModemDataReceive.Skip(RD_HIST_MAXDEPTH).ToList();
+                                xModemDataReceive = xModemDataReceive.Skip(HeaderMiniRaw.HEADER_MIN_RAW_DIMENSION).ToList();
                             }
 
                             // An Id of 0 marks a slot with no dive, so those slots are left out.
