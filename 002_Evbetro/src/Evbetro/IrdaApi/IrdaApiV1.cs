@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Evbetro.Data;
 using Evbetro.IrdaApi.Data;
+using Evbetro.IrdaApi.Frame;
 using Newtonsoft.Json;
 using System.Text;
 
@@ -47,7 +48,7 @@ namespace Evbetro.IrdaApi
             var payload = new List<byte>(BitConverter.GetBytes(id));
             // Command 0x22 requests one logbook. The device answers 0x21 as ACK, and anything else
             // is treated as NACK.
-            yield return sendMinProtCommand(0x22, payload, TIMEOUT_MIN_PROT);
+            yield return sendMinProtCommand(RD_LOGBOOK, payload, TIMEOUT_MIN_PROT);
 
             if (CoRoutine.ReturnVal is Exception)
             {
@@ -98,8 +99,8 @@ namespace Evbetro.IrdaApi
                             // The free-dive header takes the first 38 bytes, and everything after
                             // it is frames. The gauge header takes 40 bytes and the scuba header
                             // 92, so each split has to match its header type.
-                            var freeHeaderRaw = new FreeHeaderRaw1(xModemDataReceive.Take(38).ToList());
-                            var freeFrames = framesExtrator(xModemDataReceive.Skip(38).ToList());
+                            var freeHeaderRaw = new FreeHeaderRaw1(xModemDataReceive.Take(FreeHeaderRaw1.FREE_HEADER_RAW_DIMENSION).ToList());
+                            var freeFrames = framesExtrator(xModemDataReceive.Skip(FreeHeaderRaw1.FREE_HEADER_RAW_DIMENSION).ToList());
                             result = new IrdaResult<FreeLogbookRaw>(new FreeLogbookRaw(freeHeaderRaw, freeFrames));
                         }
                         else
@@ -148,7 +149,7 @@ namespace Evbetro.IrdaApi
             }
 
             var payload = new List<byte>(BitConverter.GetBytes(id));
-            yield return sendMinProtCommand(0x22, payload, TIMEOUT_MIN_PROT);
+            yield return sendMinProtCommand(RD_LOGBOOK, payload, TIMEOUT_MIN_PROT);
 
             if (CoRoutine.ReturnVal is Exception)
             {
@@ -191,8 +192,8 @@ namespace Evbetro.IrdaApi
                         if (xModemDataReceive.Count > 0)
                         {
                             // The gauge header is 40 bytes, and the frames begin right after it.
-                            var gaugeHeaderRaw = new GaugeHeaderRaw1(xModemDataReceive.Take(40).ToList());
-                            var gaugeFrames = framesExtrator(xModemDataReceive.Skip(40).ToList());
+                            var gaugeHeaderRaw = new GaugeHeaderRaw1(xModemDataReceive.Take(GaugeHeaderRaw1.GAUGE_HEADER_RAW_DIMENSION).ToList());
+                            var gaugeFrames = framesExtrator(xModemDataReceive.Skip(GaugeHeaderRaw1.GAUGE_HEADER_RAW_DIMENSION).ToList());
                             result = new IrdaResult<GaugeLogbookRaw>(new GaugeLogbookRaw(gaugeHeaderRaw, gaugeFrames));
                         }
                         else
@@ -239,7 +240,7 @@ namespace Evbetro.IrdaApi
             }
 
             var payload = new List<byte>(BitConverter.GetBytes(id));
-            yield return sendMinProtCommand(0x22, payload, TIMEOUT_MIN_PROT);
+            yield return sendMinProtCommand(RD_LOGBOOK, payload, TIMEOUT_MIN_PROT);
 
             if (CoRoutine.ReturnVal is Exception)
             {
@@ -282,8 +283,8 @@ namespace Evbetro.IrdaApi
                         if (xModemDataReceive.Count > 0)
                         {
                             // The scuba header is 92 bytes, and the frames begin right after it.
-                            var scubaHeaderRaw = new ScubaHeaderRaw1(xModemDataReceive.Take(92).ToList());
-                            var scubaFrames = framesExtrator(xModemDataReceive.Skip(92).ToList());
+                            var scubaHeaderRaw = new ScubaHeaderRaw1(xModemDataReceive.Take(ScubaHeaderRaw1.SCUBA_HEADER_RAW_DIMENSION).ToList());
+                            var scubaFrames = framesExtrator(xModemDataReceive.Skip(ScubaHeaderRaw1.SCUBA_HEADER_RAW_DIMENSION).ToList());
                             result = new IrdaResult<ScubaLogbookRaw>(new ScubaLogbookRaw(scubaHeaderRaw, scubaFrames));
                         }
                         else
@@ -412,7 +413,7 @@ namespace Evbetro.IrdaApi
             return new FreeDive(Globals.Db)
             {
                 mnProgressiveNumber = freeHeaderRaw.Id,
-                mnDiveType = 2,
+                mnDiveType = (int)DiveTypes.Free,
                 msDiveStart = freeHeaderRaw.DateStart.ToString("dd/MM/yyyy HH:mm:ss"),
                 DiveLenght = freeHeaderRaw.DiveTime,
                 msID_Device = Globals.ConnectedDevice.msserial_number,
@@ -500,7 +501,7 @@ namespace Evbetro.IrdaApi
             return new GaugeDive(Globals.Db)
             {
                 mnProgressiveNumber = gaugeHeaderRaw.Id,
-                mnDiveType = 3,
+                mnDiveType = (int)DiveTypes.Gauge,
                 msDiveStart = gaugeHeaderRaw.DateStart.ToString("dd/MM/yyyy HH:mm:ss"),
                 DiveLenght = gaugeHeaderRaw.DiveTime,
                 msID_Device = Globals.ConnectedDevice.msserial_number,
