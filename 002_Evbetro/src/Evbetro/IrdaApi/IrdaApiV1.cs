@@ -606,18 +606,18 @@ namespace Evbetro.IrdaApi
 
             // Tissue values arrive as fixed-point numbers with 14 fractional bits, so each is
             // divided by 2^14 = 16384. A raw 16384 becomes 1.0, and 8192 becomes 0.5.
-            double k = Math.Pow(2, 14);
-            List<double> t = new List<double>();
-            t.Add((double)scubaHeaderRaw.Tissue1 / k);
-            t.Add((double)scubaHeaderRaw.Tissue2 / k);
-            t.Add((double)scubaHeaderRaw.Tissue3 / k);
-            t.Add((double)scubaHeaderRaw.Tissue4 / k);
-            t.Add((double)scubaHeaderRaw.Tissue5 / k);
-            t.Add((double)scubaHeaderRaw.Tissue6 / k);
-            t.Add((double)scubaHeaderRaw.Tissue7 / k);
-            t.Add((double)scubaHeaderRaw.Tissue8 / k);
-            t.Add((double)scubaHeaderRaw.Tissue9 / k);
-            dbDive.PTissueStart = t.ToArray();
+            double divTissue = Math.Pow(2, 14);
+            List<double> tissues = new List<double>();
+            tissues.Add(scubaHeaderRaw.Tissue1 / divTissue);
+            tissues.Add(scubaHeaderRaw.Tissue2 / divTissue);
+            tissues.Add(scubaHeaderRaw.Tissue3 / divTissue);
+            tissues.Add(scubaHeaderRaw.Tissue4 / divTissue);
+            tissues.Add(scubaHeaderRaw.Tissue5 / divTissue);
+            tissues.Add(scubaHeaderRaw.Tissue6 / divTissue);
+            tissues.Add(scubaHeaderRaw.Tissue7 / divTissue);
+            tissues.Add(scubaHeaderRaw.Tissue8 / divTissue);
+            tissues.Add(scubaHeaderRaw.Tissue9 / divTissue);
+            dbDive.PTissueStart = tissues.ToArray();
 
             // There are three gas slots. The third is always zero, because the header carries only
             // two mixes.
