@@ -10,6 +10,7 @@ using UnityEngine;
 using Evbetro;
 using Evbetro.IrdaApi;
 using Evbetro.IrdaApi.Data;
+using Evbetro.IrdaApi.Frame;
 
 using Evbetro.Data;
 
@@ -56,7 +57,7 @@ public class IrdaApiV0 : IrdaApiBase
 
         // Command 0x22 requests one logged dive; the same command is used for scuba, free and
         // gauge downloads, and only the header size used to split the reply differs.
-        yield return sendMinProtCommand(0x22, payload, TIMEOUT_MIN_PROT);
+        yield return sendMinProtCommand(RD_LOGBOOK, payload, TIMEOUT_MIN_PROT);
 
         // When the command fails with an exception whose message is not "TimeoutException",
         // nothing is yielded and the coroutine ends without a result.
@@ -102,8 +103,8 @@ public class IrdaApiV0 : IrdaApiBase
     					// The first 90 bytes are the scuba header and everything after is frame
     					// data; the free and gauge downloads split at 34 and 38 bytes, so the
     					// offset must match the header type requested.
-    					var header = new ScubaHeaderRaw(xModemDataReceive.Take(90).ToList());
-                        var frames = framesExtrator(xModemDataReceive.Skip(90).ToList());
+    					var header = new ScubaHeaderRaw(xModemDataReceive.Take(ScubaHeaderRaw.SCUBA_HEADER_RAW_DIMENSION).ToList());
+                        var frames = framesExtrator(xModemDataReceive.Skip(ScubaHeaderRaw.SCUBA_HEADER_RAW_DIMENSION).ToList());
     					result = new IrdaResult<ScubaLogbookRaw>(new ScubaLogbookRaw(header, frames));
                     } else
                     {
@@ -154,7 +155,7 @@ public class IrdaApiV0 : IrdaApiBase
 
         var payload = new List<byte>(BitConverter.GetBytes(id));
 
-        yield return sendMinProtCommand(0x22, payload, TIMEOUT_MIN_PROT);
+        yield return sendMinProtCommand(RD_LOGBOOK, payload, TIMEOUT_MIN_PROT);
 
         if (CoRoutine.ReturnVal is Exception)
         {
@@ -193,8 +194,8 @@ public class IrdaApiV0 : IrdaApiBase
                     {
                         // Free-dive headers are 34 bytes; the rest of the received block is passed
                         // to framesExtrator as frames.
-                        var header = new FreeHeaderRaw(xModemDataReceive.Take(34).ToList());
-                        var frames = framesExtrator(xModemDataReceive.Skip(34).ToList());
+                        var header = new FreeHeaderRaw(xModemDataReceive.Take(FreeHeaderRaw.FREE_HEADER_RAW_DIMENSION).ToList());
+                        var frames = framesExtrator(xModemDataReceive.Skip(FreeHeaderRaw.FREE_HEADER_RAW_DIMENSION).ToList());
                         result = new IrdaResult<FreeLogbookRaw>(new FreeLogbookRaw(header, frames));
                     } else
                     {
@@ -245,7 +246,7 @@ public class IrdaApiV0 : IrdaApiBase
 
         var payload = new List<byte>(BitConverter.GetBytes(id));
 
-        yield return sendMinProtCommand(0x22, payload, TIMEOUT_MIN_PROT);
+        yield return sendMinProtCommand(RD_LOGBOOK, payload, TIMEOUT_MIN_PROT);
 
         if (CoRoutine.ReturnVal is Exception)
         {
@@ -284,8 +285,8 @@ public class IrdaApiV0 : IrdaApiBase
                     {
                         // Gauge headers are 38 bytes; the rest of the received block is passed to
                         // framesExtrator as frames.
-                        var header = new GaugeHeaderRaw(xModemDataReceive.Take(38).ToList());
-                        var frames = framesExtrator(xModemDataReceive.Skip(38).ToList());
+                        var header = new GaugeHeaderRaw(xModemDataReceive.Take(GaugeHeaderRaw.GAUGE_HEADER_RAW_DIMENSION).ToList());
+                        var frames = framesExtrator(xModemDataReceive.Skip(GaugeHeaderRaw.GAUGE_HEADER_RAW_DIMENSION).ToList());
                         result = new IrdaResult<GaugeLogbookRaw>(new GaugeLogbookRaw(header, frames));
                     } else
                     {
@@ -422,7 +423,7 @@ public class IrdaApiV0 : IrdaApiBase
     {
         FreeDive freeDive = new FreeDive(Globals.Db);
 		freeDive.mnProgressiveNumber = freeHeaderRaw.Id;
-		freeDive.mnDiveType = 2;
+		freeDive.mnDiveType = (int)DiveTypes.Free;
         // The start date is stored as text in day/month/year order with a 24-hour clock.
         freeDive.msDiveStart = freeHeaderRaw.DateStart.ToString("dd/MM/yyyy HH:mm:ss");
 		freeDive.DiveLenght = freeHeaderRaw.DiveTime;
@@ -529,7 +530,7 @@ public class IrdaApiV0 : IrdaApiBase
     {
         GaugeDive gaugeDive = new GaugeDive(Globals.Db);
 		gaugeDive.mnProgressiveNumber = gaugeHeaderRaw.Id;
-        gaugeDive.mnDiveType = 3;
+        gaugeDive.mnDiveType = (int)DiveTypes.Gauge;
         gaugeDive.msDiveStart = gaugeHeaderRaw.DateStart.ToString("dd/MM/yyyy HH:mm:ss");
         gaugeDive.DiveLenght = gaugeHeaderRaw.DiveTime;
 
