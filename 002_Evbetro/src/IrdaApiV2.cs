@@ -71,7 +71,7 @@ public  class IrdaApiV2 : IrdaApiBase
 		List<byte> payload = new List<byte> (BitConverter.GetBytes (id));
 		// Command 34 asks the device for one logbook. The free, gauge and scuba downloads all send
 		// the same command and differ only in how the reply is split.
-		yield return sendMinProtCommand(34, payload, TIMEOUT_MIN_PROT);
+		yield return sendMinProtCommand(RD_LOGBOOK, payload, TIMEOUT_MIN_PROT);
 		
 		// Only the "TimeoutException" message is rethrown; an exception with any other message
 		// yields the failure result.
@@ -113,10 +113,10 @@ public  class IrdaApiV2 : IrdaApiBase
 						// follow it. For example, a 138-byte transfer gives a 38-byte header and
 						// 100 bytes of frames.
 						FreeHeaderRaw1 header = new FreeHeaderRaw1(xModemDataReceive
-                                                                   .Take(38)
+                                                                   .Take(FreeHeaderRaw1.FREE_HEADER_RAW_DIMENSION)
                                                                    .ToList());
 						IEnumerable<IFrameRaw> frames = this.framesExtrator(xModemDataReceive
-                                                             .Skip(38)
+                                                             .Skip(FreeHeaderRaw1.FREE_HEADER_RAW_DIMENSION)
                                                              .ToList());
 						result = new IrdaResult<FreeLogbookRaw>(new FreeLogbookRaw(header, frames));
 					}
@@ -162,7 +162,7 @@ public  class IrdaApiV2 : IrdaApiBase
 			yield break;
 		}
 		List<byte> payload = new List<byte> (BitConverter.GetBytes (id));
-		yield return sendMinProtCommand(34, payload, TIMEOUT_MIN_PROT);
+		yield return sendMinProtCommand(RD_LOGBOOK, payload, TIMEOUT_MIN_PROT);
 
 		if (CoRoutine.ReturnVal is Exception) {
 			Exception e = ((Exception)CoRoutine.ReturnVal);
@@ -197,10 +197,10 @@ public  class IrdaApiV2 : IrdaApiBase
 						// A gauge logbook header is 40 bytes long, two more than the free one, so
 						// the frames start at byte 40.
 						GaugeHeaderRaw1 header = new GaugeHeaderRaw1(xModemDataReceive
-                                                                   .Take(40)
+                                                                   .Take(GaugeHeaderRaw1.GAUGE_HEADER_RAW_DIMENSION)
                                                                    .ToList());
 						IEnumerable<IFrameRaw> frames = this.framesExtrator(xModemDataReceive
-                                                             .Skip(40)
+                                                             .Skip(GaugeHeaderRaw1.GAUGE_HEADER_RAW_DIMENSION)
                                                              .ToList());
 						result = new IrdaResult<GaugeLogbookRaw>(new GaugeLogbookRaw(header, frames));
 					}
@@ -250,7 +250,7 @@ public  class IrdaApiV2 : IrdaApiBase
         }
 		
 		List<byte> payload = new List<byte> (BitConverter.GetBytes (id));
-		yield return sendMinProtCommand(34, payload, TIMEOUT_MIN_PROT);
+		yield return sendMinProtCommand(RD_LOGBOOK, payload, TIMEOUT_MIN_PROT);
 
 		if (CoRoutine.ReturnVal is Exception) {
 			Exception e = ((Exception)CoRoutine.ReturnVal);
@@ -285,10 +285,10 @@ public  class IrdaApiV2 : IrdaApiBase
 						// A scuba header is 92 bytes long because it also carries the gas, tissue
 						// and alarm fields that ScubaHeaderRawToScubaDive reads.
 						ScubaHeaderRaw1 header = new ScubaHeaderRaw1 (xModemDataReceive
-                                                            .Take(92)
+                                                            .Take(ScubaHeaderRaw1.SCUBA_HEADER_RAW_DIMENSION)
                                                             .ToList());
 						IEnumerable<IFrameRaw> frames = this.framesExtrator (xModemDataReceive
-                                                             .Skip(92)
+                                                             .Skip(ScubaHeaderRaw1.SCUBA_HEADER_RAW_DIMENSION)
                                                              .ToList());
 						result = new IrdaResult<ScubaLogbookRaw> (new ScubaLogbookRaw (header, frames));
 					}
