@@ -616,17 +616,17 @@ public  class IrdaApiV2 : IrdaApiBase
 
 		// Tissue values are fixed-point with 14 fractional bits. For example, a raw 16384 becomes
 		// 1.0 and 8192 becomes 0.5.
-		double n = System.Math.Pow(2, 14);
+		double divTissue = System.Math.Pow(2, 14);
 		List<double> pTissueStart = new List<double>();
-		pTissueStart.Add(scubaHeaderRaw.Tissue1 / n);
-		pTissueStart.Add(scubaHeaderRaw.Tissue2 / n);
-		pTissueStart.Add(scubaHeaderRaw.Tissue3 / n);
-		pTissueStart.Add(scubaHeaderRaw.Tissue4 / n);
-		pTissueStart.Add(scubaHeaderRaw.Tissue5 / n);
-		pTissueStart.Add(scubaHeaderRaw.Tissue6 / n);
-		pTissueStart.Add(scubaHeaderRaw.Tissue7 / n);
-		pTissueStart.Add(scubaHeaderRaw.Tissue8 / n);
-		pTissueStart.Add(scubaHeaderRaw.Tissue9 / n);
+		pTissueStart.Add(scubaHeaderRaw.Tissue1 / divTissue);
+		pTissueStart.Add(scubaHeaderRaw.Tissue2 / divTissue);
+		pTissueStart.Add(scubaHeaderRaw.Tissue3 / divTissue);
+		pTissueStart.Add(scubaHeaderRaw.Tissue4 / divTissue);
+		pTissueStart.Add(scubaHeaderRaw.Tissue5 / divTissue);
+		pTissueStart.Add(scubaHeaderRaw.Tissue6 / divTissue);
+		pTissueStart.Add(scubaHeaderRaw.Tissue7 / divTissue);
+		pTissueStart.Add(scubaHeaderRaw.Tissue8 / divTissue);
+		pTissueStart.Add(scubaHeaderRaw.Tissue9 / divTissue);
 		sDive.PTissueStart = pTissueStart.ToArray();
 		
 		// The device provides two gases; the third slot is always filled with 0.
