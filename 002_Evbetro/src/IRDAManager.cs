@@ -92,8 +92,6 @@ public class IRDAManager : MonoBehaviour {
     /// component is updating.
     /// </summary>
     private void Update() {
-        const bool checkFrameSums = true;
-
         if (_unitySerialPort.SerialPort == null) {
             PortOpenStatus = "Open Port";
             return;
@@ -103,7 +101,7 @@ public class IRDAManager : MonoBehaviour {
             if (!isOpen) {
                 PortOpenStatus = "Open Port";
             } else {
-                if (isOpen == checkFrameSums) {
+                if (isOpen) {
                     PortOpenStatus = "Close Port";
                 }
             }
@@ -142,7 +140,7 @@ public class IRDAManager : MonoBehaviour {
             StopCoroutine("CheckInterfacePresence");
         } catch (Exception ex) {
             if (Globals.isDebug)
-                print(ex.Message.ToString());
+                print(ex.Message);
         }
     }
 
@@ -693,9 +691,9 @@ public class IRDAManager : MonoBehaviour {
             Debug.Log("Device FW " + fw);
     }
 
-    private void OnModelFound(uint m) {
+    private void OnModelFound(uint model) {
         if (Globals.isDebug)
-            Debug.Log("Model Number " + m);
+            Debug.Log("Model Number " + model);
     }
 
     /// <summary>
