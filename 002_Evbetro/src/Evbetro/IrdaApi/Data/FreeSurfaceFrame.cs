@@ -17,7 +17,7 @@ namespace Evbetro.IrdaApi.Data
         public FreeSurfaceFrame(UInt16 rawValue)
         {
             int type = rawValue & 3;
-            if (type != 2) //non è sample
+            if (type != (int)FrameRawType.FreeSurfaceFrame) //non è sample
                 throw new FrameFormatException();
             this.FrameType = FrameRawType.FreeSurfaceFrame;
             // The 14 bits give at most 16383 seconds; raw 0x0192 gives type 2 and 100 seconds.

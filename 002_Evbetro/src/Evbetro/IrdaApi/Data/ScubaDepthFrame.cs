@@ -17,7 +17,7 @@ namespace Evbetro.IrdaApi.Data
         public ScubaDepthFrame(UInt16 rawValue)
         {
             int type = rawValue & 3;
-            if (type != 0) //non è sample
+            if (type != (int)FrameRawType.ScubaDepthFrame) //non è sample
                 throw new FrameFormatException();
             this.FrameType = FrameRawType.ScubaDepthFrame;
             // 11 bits give depths from 0 to 2047, shown as dmSW; raw 0x4190 gives depth 100, gas 0

@@ -25,7 +25,7 @@ namespace Evbetro.IrdaApi.Data
             var bit0To1 = (rawValue & 0x03);
             // A sample whose two low bits are not both 1 is not a temperature frame and is
             // rejected.
-            if (bit0To1 != 0x03)
+            if (bit0To1 != (int)FrameRawType.TemperatureFrame)
             {
                 throw new FrameFormatException();
             }
