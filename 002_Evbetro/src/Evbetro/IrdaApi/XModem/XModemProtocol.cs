@@ -357,7 +357,7 @@ namespace Evbetro.IrdaApi.XModem
             if (this.status == ProtocolStatus.NoDataTranfert)
             {
                 // Calculate total number of packet
-                int totPacchetto = (int)(data.Count() / (int)this.packetType) + 1;
+                int totPacchetto = data.Count() / (int)this.packetType + 1;
 
                 // Reset buffer e cartella in modo da riempirlo con
                 // i PackagetMessageIr da trasmettere
