@@ -71,17 +71,17 @@ namespace Evbetro.IrdaApi.MinProt
             // parsing constructor must cover the same span.
             Crc16Ccitt crc = new Crc16Ccitt(InitialCrcValue.Zeros);
 
-            List<byte> temp = new List<byte>();
+            List<byte> crcInput = new List<byte>();
 
-            temp.Add(control);
+            crcInput.Add(control);
 
-            temp.Add(command);
+            crcInput.Add(command);
 
             if(payload.Length > 0)
 
-                temp.AddRange(payload);
+                crcInput.AddRange(payload);
 
-            checksum = crc.ComputeChecksumBytes(temp.ToArray());
+            checksum = crc.ComputeChecksumBytes(crcInput.ToArray());
  
         }
 
@@ -128,13 +128,13 @@ namespace Evbetro.IrdaApi.MinProt
 
             }
 
-            List<byte> temp = new List<byte>();
+            List<byte> crcInput = new List<byte>();
 
             // Takes control + 2 bytes starting at the control byte: control, command and payload,
             // matching what the sending constructor hashed.
-            temp.AddRange(buffer.Skip(CONTROL_POSITION).Take(buffer[CONTROL_POSITION] + 2));
+            crcInput.AddRange(buffer.Skip(CONTROL_POSITION).Take(buffer[CONTROL_POSITION] + 2));
 
-            checksum = crc.ComputeChecksumBytes(temp.ToArray());
+            checksum = crc.ComputeChecksumBytes(crcInput.ToArray());
 
 
 
