@@ -29,8 +29,8 @@ public class DropdownDeviceManager : MonoBehaviour
         _dtDevices = Globals.Db.GetDataTable("SELECT ID, name as dev, serial_number, model_type FROM Device ORDER BY name");
         Globals.Db.Close();
 
-        Dropdown dr = _dropdownDevices.GetComponent<Dropdown>();
-        dr.options.Clear();
+        Dropdown dropdown = _dropdownDevices.GetComponent<Dropdown>();
+        dropdown.options.Clear();
 
         foreach (DataRow row in _dtDevices.Rows)
         {
@@ -46,13 +46,13 @@ public class DropdownDeviceManager : MonoBehaviour
                     strModelType = string.Empty;
                     break;
             }
-            dr.options.Add(new Dropdown.OptionData() { text = row["dev"].ToString() + " - " + strModelType });
+            dropdown.options.Add(new Dropdown.OptionData() { text = row["dev"].ToString() + " - " + strModelType });
         }
 
         // Assigning 1 and then 0 makes the value actually change, so the change callback runs for
         // the first device even when 0 was already selected.
-        dr.value = 1;
-        dr.value = 0;
+        dropdown.value = 1;
+        dropdown.value = 0;
     }
 
     public void DropdownDevicesValueChanged()
