@@ -56,8 +56,8 @@ namespace Dalsavex.Data
         {
             // A shared static counter, so the first object gets 1 and each later one gets the next
             // integer.
-            static_NewInstanceID_nID++;
-            return static_NewInstanceID_nID;
+            pnUltimoInstanceID++;
+            return pnUltimoInstanceID;
         }
 
         /// <summary>
@@ -360,14 +360,14 @@ namespace Dalsavex.Data
                 // string.
                 nFieldToUpdate = 1;
                 sbr.AppendFormat("INSERT INTO {0} (", Tablename);
-                StringBuilder c = new StringBuilder();
-                StringBuilder v = new StringBuilder();
+                StringBuilder sbValori = new StringBuilder();
+                StringBuilder sbColonne = new StringBuilder();
                 foreach (string iter in moRiga.Keys.ToList())
                 {
                     sField = iter;
                     if ((isPkIdentity && sField.ToLower() != Tablekey.ToLower()) | !isPkIdentity)
                     {
-                        v.AppendFormat("{0},", sField);
+                        sbColonne.AppendFormat("{0},", sField);
                         // Each column name is matched to a property named with a prefix, tried in
                         // order: ms, mn, mb, md. For example, column Name is matched to msName.
                         // The property's type then decides how the value is formatted.
@@ -390,55 +390,55 @@ namespace Dalsavex.Data
                             // type name. No value, and types other than those listed, are written as null.
                             case "Nullable`1":
                                 if (moRiga[sField] == null || moRiga[sField] is DBNull)
-                                    c.Append(" null,");
+                                    sbValori.Append(" null,");
                                 else if (pi.PropertyType.FullName.Contains("Int32")) 
-                                    c.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToInt32(moRiga[sField])));
+                                    sbValori.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToInt32(moRiga[sField])));
                                 else if (pi.PropertyType.FullName.Contains("Int64")) 
-                                    c.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToInt64(moRiga[sField])));
+                                    sbValori.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToInt64(moRiga[sField])));
                                 else if (pi.PropertyType.FullName.Contains("Double") || pi.PropertyType.FullName.Contains("Float") || pi.PropertyType.FullName.Contains("Single")) 
-                                    c.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToDouble(moRiga[sField])));
+                                    sbValori.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToDouble(moRiga[sField])));
                                 else if (pi.PropertyType.FullName.Contains("Boolean")) 
-                                    c.AppendFormat(" {0},", DB.DBFormat.BoolToDb(Convert.ToBoolean(moRiga[sField])));
+                                    sbValori.AppendFormat(" {0},", DB.DBFormat.BoolToDb(Convert.ToBoolean(moRiga[sField])));
                                 else if (pi.PropertyType.FullName.Contains("DateTime")) 
-                                    c.AppendFormat(" {0},", DB.DBFormat.DateTodb(Convert.ToString(moRiga[sField]), false));
+                                    sbValori.AppendFormat(" {0},", DB.DBFormat.DateTodb(Convert.ToString(moRiga[sField]), false));
                                 else 
-                                    c.Append(" null,");
+                                    sbValori.Append(" null,");
                                 
                                 break;
                             case "String":
-                                c.AppendFormat(" {0},", DB.DBFormat.TextToDb(Convert.ToString(moRiga[sField])));
+                                sbValori.AppendFormat(" {0},", DB.DBFormat.TextToDb(Convert.ToString(moRiga[sField])));
                                 break;
                             case "DateTime":
-                                c.AppendFormat(" {0},", DB.DBFormat.DateTodb(Convert.ToString(moRiga[sField]), false));
+                                sbValori.AppendFormat(" {0},", DB.DBFormat.DateTodb(Convert.ToString(moRiga[sField]), false));
                                 break;
                             case "Boolean":
-                                c.AppendFormat(" {0},", DB.DBFormat.BoolToDb(moRiga[sField].ToString()));
+                                sbValori.AppendFormat(" {0},", DB.DBFormat.BoolToDb(moRiga[sField].ToString()));
                                 break;
                             case "Int32":
-                                c.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToInt32(moRiga[sField])));
+                                sbValori.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToInt32(moRiga[sField])));
                                 break;
                             case "Int64":
-                                c.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToInt64(moRiga[sField])));
+                                sbValori.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToInt64(moRiga[sField])));
                                 break;
                             case "Double":
-                                c.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToDouble(moRiga[sField])));
+                                sbValori.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToDouble(moRiga[sField])));
                                 break;
                             case "Float":
-                                c.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToDouble(moRiga[sField])));
+                                sbValori.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToDouble(moRiga[sField])));
                                 break;
                             case "Single":
-                                c.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToDouble(moRiga[sField])));
+                                sbValori.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToDouble(moRiga[sField])));
                                 break;
                             default:
                                 //Se non è previsto il campo lo setto con null.
-                                c.Append(" null,");
+                                sbValori.Append(" null,");
                                 break;
                         }
                     }
                 }
                 // Both lists end with a comma, so one character is removed from each before they
                 // are joined.
-                sbr.Append(v.Remove(v.Length - 1, 1).ToString() + ") VALUES (" + c.Remove(c.Length - 1, 1).ToString() + ")");
+                sbr.Append(sbColonne.Remove(sbColonne.Length - 1, 1).ToString() + ") VALUES (" + sbValori.Remove(sbValori.Length - 1, 1).ToString() + ")");
             }
             else
             {
@@ -481,8 +481,8 @@ namespace Dalsavex.Data
 
             nFieldToUpdate = 1;
             sbr.AppendFormat("INSERT INTO {0} (", Tablename);
-            StringBuilder c = new StringBuilder();
-            StringBuilder v = new StringBuilder();
+            StringBuilder sbValori = new StringBuilder();
+            StringBuilder sbColonne = new StringBuilder();
             bool Accetta = false;
 
 
@@ -491,15 +491,15 @@ namespace Dalsavex.Data
                 sField = iter;
                 
                 Accetta = true;
-                foreach (string iter2 in ColonneDaEscludere)
+                foreach (string sColonnaEsclusa in ColonneDaEscludere)
                 {
-                    if (sField.ToLower() == iter2.ToLower())
+                    if (sField.ToLower() == sColonnaEsclusa.ToLower())
                         Accetta = false;
                 }
                 if (!Accetta)
                     continue;
                 
-                v.AppendFormat("{0},", sField);
+                sbColonne.AppendFormat("{0},", sField);
                 // Values for this text are taken from the row passed in, while the SQL values come
                 // from moRiga.
                 stringaModifiche = stringaModifiche + sField + " = " + (object.ReferenceEquals(row[sField], DBNull.Value) ? "NULL" : row[sField].ToString()) + Environment.NewLine;
@@ -521,51 +521,51 @@ namespace Dalsavex.Data
                 {
                     case "Nullable`1":
                         if (moRiga[sField] == null || moRiga[sField] is DBNull)
-                            c.Append(" null,");
+                            sbValori.Append(" null,");
                         else if (pi.PropertyType.FullName.Contains("Int32"))
-                            c.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToInt32(moRiga[sField])));
+                            sbValori.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToInt32(moRiga[sField])));
                         else if (pi.PropertyType.FullName.Contains("Int64"))
-                            c.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToInt64(moRiga[sField])));
+                            sbValori.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToInt64(moRiga[sField])));
                         else if (pi.PropertyType.FullName.Contains("Double") || pi.PropertyType.FullName.Contains("Float") || pi.PropertyType.FullName.Contains("Single"))
-                            c.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToDouble(moRiga[sField])));
+                            sbValori.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToDouble(moRiga[sField])));
                         else if (pi.PropertyType.FullName.Contains("Boolean"))
-                            c.AppendFormat(" {0},", DB.DBFormat.BoolToDb(Convert.ToBoolean(moRiga[sField])));
+                            sbValori.AppendFormat(" {0},", DB.DBFormat.BoolToDb(Convert.ToBoolean(moRiga[sField])));
                         else if (pi.PropertyType.FullName.Contains("DateTime"))
-                            c.AppendFormat(" {0},", DB.DBFormat.DateTodb(Convert.ToString(moRiga[sField]), false));
+                            sbValori.AppendFormat(" {0},", DB.DBFormat.DateTodb(Convert.ToString(moRiga[sField]), false));
                         else
-                            c.Append(" null,");
+                            sbValori.Append(" null,");
                         break;
                     case "String":
-                        c.AppendFormat(" {0},", DB.DBFormat.TextToDb(Convert.ToString(moRiga[sField])));
+                        sbValori.AppendFormat(" {0},", DB.DBFormat.TextToDb(Convert.ToString(moRiga[sField])));
                         break;
                     case "DateTime":
-                        c.AppendFormat(" {0},", DB.DBFormat.DateTodb(Convert.ToString(moRiga[sField]), false));
+                        sbValori.AppendFormat(" {0},", DB.DBFormat.DateTodb(Convert.ToString(moRiga[sField]), false));
                         break;
                     case "Boolean":
-                        c.AppendFormat(" {0},", DB.DBFormat.BoolToDb(moRiga[sField].ToString()));
+                        sbValori.AppendFormat(" {0},", DB.DBFormat.BoolToDb(moRiga[sField].ToString()));
                         break;
                     case "Int32":
-                        c.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToInt32(moRiga[sField])));
+                        sbValori.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToInt32(moRiga[sField])));
                         break;
                     case "Int64":
-                        c.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToInt64(moRiga[sField])));
+                        sbValori.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToInt64(moRiga[sField])));
                         break;
                     case "Double":
-                        c.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToDouble(moRiga[sField])));
+                        sbValori.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToDouble(moRiga[sField])));
                         break;
                     case "Float":
-                        c.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToDouble(moRiga[sField])));
+                        sbValori.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToDouble(moRiga[sField])));
                         break;
                     case "Single":
-                        c.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToDouble(moRiga[sField])));
+                        sbValori.AppendFormat(" {0},", DB.DBFormat.NumToDb(Convert.ToDouble(moRiga[sField])));
                         break;
                     default:
                         //Se non è previsto il campo lo setto con null.
-                        c.Append(" null,");
+                        sbValori.Append(" null,");
                         break;
                 }
             }
-            sbr.Append(v.Remove(v.Length - 1, 1).ToString() + ") VALUES (" + c.Remove(c.Length - 1, 1).ToString() + ")");
+            sbr.Append(sbColonne.Remove(sbColonne.Length - 1, 1).ToString() + ") VALUES (" + sbValori.Remove(sbValori.Length - 1, 1).ToString() + ")");
 
             if (nFieldToUpdate == 0)
                 return string.Empty;
@@ -583,12 +583,10 @@ namespace Dalsavex.Data
         {
             // Properties whose getter throws are skipped. The name and " = " may already have been
             // appended for them.
-            Type iType = o.GetType();
-            PropertyInfo[] _PropertyInfo = iType.GetProperties();
             string s = null;
             s = "Oggetto: " + o.ObjectName + Environment.NewLine;
 
-            foreach (PropertyInfo pi in _PropertyInfo)
+            foreach (PropertyInfo pi in o.GetType().GetProperties())
             {
                 if (pi.CanRead)
                 {
@@ -624,7 +622,7 @@ namespace Dalsavex.Data
             if (pReaderVar.Equals(System.DBNull.Value))
                 return null;
             else
-                return (T)(object)pReaderVar;
+                return (T)pReaderVar;
         }
 
         private string StringUpdateField(string Fieldname)
@@ -695,7 +693,7 @@ namespace Dalsavex.Data
             return (sqlSnippet);
         }
 
-        private static int static_NewInstanceID_nID = 0;
+        private static int pnUltimoInstanceID = 0;
         public virtual string TostringDebug()
         {
             return this.ToString();
