@@ -207,9 +207,6 @@ namespace Evbetro.Data
 
 		public static bool RisultaUtilizzato(DB db, int ID)
 		{
-			string lsSQL;
-			object lo;
-
 			try
 			{
 				return false;

@@ -146,9 +146,6 @@ namespace Evbetro.Data
 
         public static bool RisultaUtilizzato(DB db, int ID)
         {
-            string sQry = null;
-            object objControl = null;
-
             try
             {
                 return false;
