@@ -124,23 +124,23 @@ namespace Evbetro.Converter
             int converted = 0;
 
             // Leggo il valore convertendolo in stringa
-            string strPressure = System.Convert.ToString(value);
+            string strDepth = System.Convert.ToString(value);
 
             // Verifico che il valore non sia stringa vuota
-            if (!string.IsNullOrEmpty(strPressure))
+            if (!string.IsNullOrEmpty(strDepth))
             {
                 switch (umDefault)
                 {
                     case DepthUMType.DmSw:
                         // Decimetre text must be a whole number, because int.Parse throws on
                         // decimals.
-                        converted = int.Parse(strPressure);
+                        converted = int.Parse(strDepth);
                         break;
                     case DepthUMType.MtSw:
-                        converted = (int)(float.Parse(strPressure) * 10f);
+                        converted = (int)(float.Parse(strDepth) * 10f);
                         break;
                     case DepthUMType.FootSw:
-                        converted = (int)(float.Parse(strPressure) * 0.3048f * 10f);
+                        converted = (int)(float.Parse(strDepth) * 0.3048f * 10f);
                         break;
                     default:
                         {
