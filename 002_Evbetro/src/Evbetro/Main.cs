@@ -64,8 +64,8 @@ namespace Evbetro
       }
       catch (Exception ex)
       {
-        Debug.LogError((object) "Impossibile aprire il database");
-        Debug.LogError((object) ex.Message);
+        Debug.LogError("Impossibile aprire il database");
+        Debug.LogError(ex.Message);
         throw;
       }
       Globals.ApplicationPreference = new ConfigEvbetroUCI(Globals.Db);
@@ -104,14 +104,13 @@ namespace Evbetro
         ScubaDive.fillScubaDive();
       }
       // Cleared before Inizializza so no dive starts out selected.
-      Globals.LogbookDataSelected = (LogbookData) null;
+      Globals.LogbookDataSelected = null;
       this.GM.Inizializza();
     }
 
     private string GetStreamingAssetsPath()
     {
-      string streamingAssetsPath = Application.streamingAssetsPath;
-      return streamingAssetsPath;
+      return Application.streamingAssetsPath;
     }
   }
 }
