@@ -213,13 +213,13 @@ public class GUIManager : MonoBehaviour {
                         {
                             // Parsing depends on the current culture, so a coordinate string using
                             // the other decimal separator can fail here.
-                            bool res1 = float.TryParse(Globals.LogbookDataSelected.Longitude, out lon);
-                            bool res2 = float.TryParse(Globals.LogbookDataSelected.Latitude, out lat);
-                            if (res1 && res2)
+                            bool lonParsed = float.TryParse(Globals.LogbookDataSelected.Longitude, out lon);
+                            bool latParsed = float.TryParse(Globals.LogbookDataSelected.Latitude, out lat);
+                            if (lonParsed && latParsed)
                             {
                                 GameObject.Find("Map").GetComponent<OnlineMaps>().zoom = 7;
                                 GameObject.Find("Map").GetComponent<OnlineMaps>().position = new Vector2(float.Parse(Globals.LogbookDataSelected.Longitude), float.Parse(Globals.LogbookDataSelected.Latitude));
-                                GameObject.Find("Map").GetComponent<OnlineMaps>().AddMarker(new Vector2(float.Parse(Globals.LogbookDataSelected.Longitude), float.Parse(Globals.LogbookDataSelected.Latitude)), Globals.LogbookDataSelected.NomeSitoImmersione.ToString());
+                                GameObject.Find("Map").GetComponent<OnlineMaps>().AddMarker(new Vector2(float.Parse(Globals.LogbookDataSelected.Longitude), float.Parse(Globals.LogbookDataSelected.Latitude)), Globals.LogbookDataSelected.NomeSitoImmersione);
                             }else
                             {
                                 // Site missing or unparsable: the map is centred on 0,0 with a
@@ -484,7 +484,7 @@ public class GUIManager : MonoBehaviour {
                     if (i != 0) dataToBeWrittenOnTheFile.Append(",");
                     // Every value is written as a JSON string, whatever its column type: escaped, and
                     // numbers with a decimal point whatever the culture, so a restore reads them back.
-                    dataToBeWrittenOnTheFile.Append(keys[i].ToString() + ":" + JsonConvert.ToString(Convert.ToString(values[i], CultureInfo.InvariantCulture)));
+                    dataToBeWrittenOnTheFile.Append(keys[i] + ":" + JsonConvert.ToString(Convert.ToString(values[i], CultureInfo.InvariantCulture)));
                 }
                 dataToBeWrittenOnTheFile.Append("}");
                 c++;
@@ -507,7 +507,7 @@ public class GUIManager : MonoBehaviour {
                 for (int i = 0; i < dataRow.Count; i++)
                 {
                     if (i != 0) dataToBeWrittenOnTheFile.Append(",");
-                    dataToBeWrittenOnTheFile.Append(keys[i].ToString() + ":" + JsonConvert.ToString(Convert.ToString(values[i], CultureInfo.InvariantCulture)));
+                    dataToBeWrittenOnTheFile.Append(keys[i] + ":" + JsonConvert.ToString(Convert.ToString(values[i], CultureInfo.InvariantCulture)));
                 }
                 dataToBeWrittenOnTheFile.Append("}");
                 c++;
@@ -529,7 +529,7 @@ public class GUIManager : MonoBehaviour {
                 for (int i = 0; i < dataRow.Count; i++)
                 {
                     if (i != 0) dataToBeWrittenOnTheFile.Append(",");
-                    dataToBeWrittenOnTheFile.Append(keys[i].ToString() + ":" + JsonConvert.ToString(Convert.ToString(values[i], CultureInfo.InvariantCulture)));
+                    dataToBeWrittenOnTheFile.Append(keys[i] + ":" + JsonConvert.ToString(Convert.ToString(values[i], CultureInfo.InvariantCulture)));
                 }
                 dataToBeWrittenOnTheFile.Append("}");
                 c++;
@@ -551,7 +551,7 @@ public class GUIManager : MonoBehaviour {
                 for (int i = 0; i < dataRow.Count; i++)
                 {
                     if (i != 0) dataToBeWrittenOnTheFile.Append(",");
-                    dataToBeWrittenOnTheFile.Append(keys[i].ToString() + ":" + JsonConvert.ToString(Convert.ToString(values[i], CultureInfo.InvariantCulture)));
+                    dataToBeWrittenOnTheFile.Append(keys[i] + ":" + JsonConvert.ToString(Convert.ToString(values[i], CultureInfo.InvariantCulture)));
                 }
                 dataToBeWrittenOnTheFile.Append("}");
                 c++;
@@ -573,7 +573,7 @@ public class GUIManager : MonoBehaviour {
                 for (int i = 0; i < dataRow.Count; i++)
                 {
                     if (i != 0) dataToBeWrittenOnTheFile.Append(",");
-                    dataToBeWrittenOnTheFile.Append(keys[i].ToString() + ":" + JsonConvert.ToString(Convert.ToString(values[i], CultureInfo.InvariantCulture)));
+                    dataToBeWrittenOnTheFile.Append(keys[i] + ":" + JsonConvert.ToString(Convert.ToString(values[i], CultureInfo.InvariantCulture)));
                 }
                 dataToBeWrittenOnTheFile.Append("}");
                 c++;
@@ -597,7 +597,7 @@ public class GUIManager : MonoBehaviour {
                 for (int i = 0; i < dataRow.Count; i++)
                 {
                     if (i != 0) dataToBeWrittenOnTheFile.Append(",");
-                    dataToBeWrittenOnTheFile.Append(keys[i].ToString() + ":" + JsonConvert.ToString(Convert.ToString(values[i], CultureInfo.InvariantCulture)));
+                    dataToBeWrittenOnTheFile.Append(keys[i] + ":" + JsonConvert.ToString(Convert.ToString(values[i], CultureInfo.InvariantCulture)));
                 }
                 dataToBeWrittenOnTheFile.Append("}");
                 c++;
@@ -620,7 +620,7 @@ public class GUIManager : MonoBehaviour {
                     if (i != 0) dataToBeWrittenOnTheFile.Append(",");
                     // Profile point values have any comma replaced by a dot, so decimals written
                     // under comma-decimal cultures read back with a dot.
-                    dataToBeWrittenOnTheFile.Append(keys[i].ToString() + ":\"" + values[i].ToString().Replace(",", ".") + "\"");
+                    dataToBeWrittenOnTheFile.Append(keys[i] + ":\"" + values[i].ToString().Replace(",", ".") + "\"");
                 }
                 dataToBeWrittenOnTheFile.Append("}");
                 c++;
@@ -643,7 +643,7 @@ public class GUIManager : MonoBehaviour {
                 for (int i = 0; i < dataRow.Count; i++)
                 {
                     if (i != 0) dataToBeWrittenOnTheFile.Append(",");
-                    dataToBeWrittenOnTheFile.Append(keys[i].ToString() + ":" + JsonConvert.ToString(Convert.ToString(values[i], CultureInfo.InvariantCulture)));
+                    dataToBeWrittenOnTheFile.Append(keys[i] + ":" + JsonConvert.ToString(Convert.ToString(values[i], CultureInfo.InvariantCulture)));
                 }
                 dataToBeWrittenOnTheFile.Append("}");
                 c++;
@@ -665,7 +665,7 @@ public class GUIManager : MonoBehaviour {
                 {
                     if (i != 0) dataToBeWrittenOnTheFile.Append(",");
                     // Same comma-to-dot conversion as for FreeProfilePoint.
-                    dataToBeWrittenOnTheFile.Append(keys[i].ToString() + ":\"" + values[i].ToString().Replace(",", ".") + "\"");
+                    dataToBeWrittenOnTheFile.Append(keys[i] + ":\"" + values[i].ToString().Replace(",", ".") + "\"");
                 }
                 dataToBeWrittenOnTheFile.Append("}");
                 c++;
@@ -688,7 +688,7 @@ public class GUIManager : MonoBehaviour {
                 for (int i = 0; i < dataRow.Count; i++)
                 {
                     if (i != 0) dataToBeWrittenOnTheFile.Append(",");
-                    dataToBeWrittenOnTheFile.Append(keys[i].ToString() + ":" + JsonConvert.ToString(Convert.ToString(values[i], CultureInfo.InvariantCulture)));
+                    dataToBeWrittenOnTheFile.Append(keys[i] + ":" + JsonConvert.ToString(Convert.ToString(values[i], CultureInfo.InvariantCulture)));
                 }
                 dataToBeWrittenOnTheFile.Append("}");
                 c++;
@@ -710,7 +710,7 @@ public class GUIManager : MonoBehaviour {
                 {
                     if (i != 0) dataToBeWrittenOnTheFile.Append(",");
                     // Same comma-to-dot conversion as for FreeProfilePoint.
-                    dataToBeWrittenOnTheFile.Append(keys[i].ToString() + ":\"" + values[i].ToString().Replace(",", ".") + "\"");
+                    dataToBeWrittenOnTheFile.Append(keys[i] + ":\"" + values[i].ToString().Replace(",", ".") + "\"");
                 }
                 dataToBeWrittenOnTheFile.Append("}");
                 c++;
@@ -752,14 +752,14 @@ public class GUIManager : MonoBehaviour {
 
         // Reading and parsing happen before the first yield, so they run inside the JsonToDB call.
         // Lines are joined with no separator.
-        // A file that cannot be read or is not JSON leaves obj null and is reported as a corrupt
+        // A file that cannot be read or is not JSON leaves backup null and is reported as a corrupt
         // backup below.
-        JObject obj = null;
+        JObject backup = null;
         try
         {
-            String[] str = File.ReadAllLines(path);
-            String json = String.Join(String.Empty, str);
-            obj = JObject.Parse(json);
+            String[] lines = File.ReadAllLines(path);
+            String json = String.Join(String.Empty, lines);
+            backup = JObject.Parse(json);
         }
         catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is JsonReaderException) { }
         // Waits one second before the database is touched.
@@ -768,7 +768,7 @@ public class GUIManager : MonoBehaviour {
         // The first property serializes as "ConfigEvbetroUCI": [...], with the opening quote at
         // index 0, so the name starts at index 1. A backup is accepted only when ConfigEvbetroUCI
         // is its first key, which is the order DBToJson writes.
-        if (obj != null && obj.First.ToString().IndexOf("ConfigEvbetroUCI") == 1)
+        if (backup != null && backup.First.ToString().IndexOf("ConfigEvbetroUCI") == 1)
         {
             Globals.Db.Open();
             // Statements are separated by "$$$", the same separator used for the insert batches.
@@ -797,7 +797,7 @@ public class GUIManager : MonoBehaviour {
 
             // Each top-level property holds one array, so the Count of that array is its number of
             // rows. The total drives the progress bar.
-            foreach (JToken property in obj.Children())
+            foreach (JToken property in backup.Children())
             {
                 foreach (JToken propertyChild in property)
                 {
@@ -811,7 +811,7 @@ public class GUIManager : MonoBehaviour {
             proporzione = float.Parse(costanteResetSpinner.ToString()) * 100 / totRecord / 100;
 
             LoadingBar.GetComponent<Image>().fillAmount = proporzione;
-            foreach (JToken property in obj.Children())
+            foreach (JToken property in backup.Children())
             {
                 JProperty prop = property as JProperty;
                 if (prop == null || !BackupTables.Contains(prop.Name, StringComparer.OrdinalIgnoreCase)) continue;
