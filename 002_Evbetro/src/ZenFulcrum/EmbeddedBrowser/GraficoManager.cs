@@ -667,19 +667,19 @@ namespace ZenFulcrum.EmbeddedBrowser
             {
                 if (_MixPercOssigeno[0] != null)
                 {
-                    Gas_1.GetComponent<Text>().text = _MixPercOssigeno[0].ToString() + "%";
+                    Gas_1.GetComponent<Text>().text = _MixPercOssigeno[0] + "%";
                 }
                 if (_MixPercOssigeno[1] != null)
                 {
-                    Gas_2.GetComponent<Text>().text = _MixPercOssigeno[1].ToString() + "%";
+                    Gas_2.GetComponent<Text>().text = _MixPercOssigeno[1] + "%";
                 }
                 if (_MixPPO2Max[0] != null)
                 {
-                    Gas_1.GetComponent<Text>().text += " - " + _MixPPO2Max[0].ToString() + " PPO2";
+                    Gas_1.GetComponent<Text>().text += " - " + _MixPPO2Max[0] + " PPO2";
                 }
                 if (_MixPPO2Max[1] != null)
                 {
-                    Gas_2.GetComponent<Text>().text += " - " + _MixPPO2Max[1].ToString() + " PPO2";
+                    Gas_2.GetComponent<Text>().text += " - " + _MixPPO2Max[1] + " PPO2";
                 }
                 SafetyFactor.GetComponent<Text>().text = Enum.GetName(typeof(LvlSafetyFactor), int.Parse(_drHeader["LvlSafetyFactor"].ToString()));
                 Altitudine.GetComponent<Text>().text = Enum.GetName(typeof(LvlAltitude), int.Parse(_drHeader["LvlAltitudine"].ToString()));
@@ -705,7 +705,7 @@ namespace ZenFulcrum.EmbeddedBrowser
                         }
                     }
 
-                    if (this._grafico2.ToString() != string.Empty)
+                    if (this._grafico2 != string.Empty)
                     {
                         this._panelBrowser2.CallFunction("aggiornaDatiGrafico2", this._grafico2);
                     }
@@ -996,10 +996,10 @@ namespace ZenFulcrum.EmbeddedBrowser
             }
             // If the matched time is zero, the division gives infinity or NaN, and that is what
             // the label shows.
-            float a = depth / (float)t_discesa.TotalSeconds;
-            float b = a * 60;
+            float speed = depth / (float)t_discesa.TotalSeconds;
+            float speedPerMinute = speed * 60;
 
-            string avgDown = b.ToString("N0");
+            string avgDown = speedPerMinute.ToString("N0");
             if (Evbetro.Globals.ApplicationPreference.mnUM == 1)
             {
                 avgDown = Evbetro.Converter.DmSwToUMConverter.Instance.Convert(Math.Round(decimal.Parse(avgDown), 0), null).ToString();
@@ -1031,10 +1031,10 @@ namespace ZenFulcrum.EmbeddedBrowser
             {
                 depth = (float.Parse(prof_max_dm));
             }
-            float a = depth / (float)t_risalita.TotalSeconds;
-            float b = a * 60;
+            float speed = depth / (float)t_risalita.TotalSeconds;
+            float speedPerMinute = speed * 60;
 
-            string avgUp = b.ToString("N0");
+            string avgUp = speedPerMinute.ToString("N0");
             if (Evbetro.Globals.ApplicationPreference.mnUM == 1)
             {
                 avgUp = Evbetro.Converter.DmSwToUMConverter.Instance.Convert(Math.Round(decimal.Parse(avgUp),0), null).ToString();
@@ -1066,8 +1066,7 @@ namespace ZenFulcrum.EmbeddedBrowser
                 {
                     // Commas become dots and the parse uses the invariant culture, so the tissue
                     // values read the same whatever the device locale.
-                    double pp = double.Parse(tmpStartPressure[i].Replace(',', '.'), CultureInfo.InvariantCulture);
-                    tissuesStartPressure.Add(pp);
+                    tissuesStartPressure.Add(double.Parse(tmpStartPressure[i].Replace(',', '.'), CultureInfo.InvariantCulture));
                 }
 
                 AlgoSetup setup = new AlgoSetup()
@@ -1085,12 +1084,12 @@ namespace ZenFulcrum.EmbeddedBrowser
 
                 this._MixPercOssigeno = dive.msMixPercOssigenoSerialize.Split(';');
                 this._MixPPO2Max = dive.msMixPPO2MaxSerialize.Split(';');
-                setup.GasMixAviable.Add(new MixGas(int.Parse(_MixPercOssigeno[0].ToString()), float.Parse(_MixPPO2Max[0].ToString())));
+                setup.GasMixAviable.Add(new MixGas(int.Parse(_MixPercOssigeno[0]), float.Parse(_MixPPO2Max[0])));
                 // A second gas is added only for dive type 1; the split arrays still need two
                 // entries for the display code.
                 if (dive.mnDiveType == 1)
                 {
-                    setup.GasMixAviable.Add(new MixGas(int.Parse(_MixPercOssigeno[1].ToString()), float.Parse(_MixPPO2Max[1].ToString())));
+                    setup.GasMixAviable.Add(new MixGas(int.Parse(_MixPercOssigeno[1]), float.Parse(_MixPPO2Max[1])));
                 }
 
                 AlgoManager algo = new AlgoManager(setup);
@@ -1141,8 +1140,8 @@ namespace ZenFulcrum.EmbeddedBrowser
                 this.MaxTissuePressure = 0;
                 foreach (ScubaSimulatedProfilePointViewModel eleme in result)
                 {
-                    double b = eleme.TissueValue.Max(t => t.TissuePressure);
-                    this.MaxTissuePressure = this.MaxTissuePressure < b ? b : this.MaxTissuePressure;
+                    double peak = eleme.TissueValue.Max(t => t.TissuePressure);
+                    this.MaxTissuePressure = this.MaxTissuePressure < peak ? peak : this.MaxTissuePressure;
                 }
             }
             return result;
@@ -1151,29 +1150,29 @@ namespace ZenFulcrum.EmbeddedBrowser
         private string getTissueValues(int indexPoint)
         {
             System.Text.StringBuilder returnText = new StringBuilder();
-            int k1 = 1;
+            int tissueNumber = 1;
             bool equals = false;
             string comparer = null;
             // The first JSON entry carries the scale value; one entry per tissue follows, numbered
             // "01", "02" and so on, and the trailing comma is removed at the end.
-            returnText.Append("{\"maxtissuevalue\": \"" + this.MaxTissuePressure.ToString("N2").ToString().Replace(",", ".") + "\",\"dummy\": 0},");
+            returnText.Append("{\"maxtissuevalue\": \"" + this.MaxTissuePressure.ToString("N2").Replace(",", ".") + "\",\"dummy\": 0},");
             foreach (Tissue p in this._profilePointsArray[indexPoint].TissueValue)
             {
                 double value = double.Parse(p.TissuePressure.ToString());
                 if (comparer == null)
                 {
-                    comparer = value.ToString("N2").ToString();
+                    comparer = value.ToString("N2");
                 }
                 else
                 {
-                    if (comparer != value.ToString("N2").ToString())
+                    if (comparer != value.ToString("N2"))
                     {
                         equals = true;
                     }
                 }
-                comparer = value.ToString("N2").ToString();
-                returnText.Append("{\"category\": \"" + k1.ToString("00") + "\",\"column-1\": " + value.ToString("N2").ToString().Replace(",", ".") + "},");
-                k1 = k1 + 1;
+                comparer = value.ToString("N2");
+                returnText.Append("{\"category\": \"" + tissueNumber.ToString("00") + "\",\"column-1\": " + value.ToString("N2").Replace(",", ".") + "},");
+                tissueNumber = tissueNumber + 1;
             }
             // Strips the last comma; the header entry is always there, so this never runs on an
             // empty builder.
