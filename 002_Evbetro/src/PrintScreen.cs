@@ -97,14 +97,14 @@ public class PrintScreen : MonoBehaviour
         // screen.
         yield return new WaitForSeconds (0.3f);
 		string divetype=string.Empty;
-		if (tipoimmersione.GetComponent<Text> ().text.ToString() == "-1") {
+		if (tipoimmersione.GetComponent<Text> ().text == "-1") {
             NascondiGraficoChiaro();
             yield return null;
 		} else {
 
             Globals.Db.Open();
             DataRow dr;
-            switch (tipoimmersione.GetComponent<Text>().text.ToString())
+            switch (tipoimmersione.GetComponent<Text>().text)
             {
                 case "2": dr = Globals.Db.GetDataRow("SELECT Weather, AirTemperature, Current, Visibility, Note, ID_Subacqueo, NomeSub FROM FreeDive WHERE ID = " + selDive.GetComponent<Text>().text); break;
                 case "3": dr = Globals.Db.GetDataRow("SELECT Weather, AirTemperature, Current, Visibility, Note, ID_Subacqueo, NomeSub FROM GaugeDive WHERE ID = " + selDive.GetComponent<Text>().text); break;
@@ -125,11 +125,11 @@ public class PrintScreen : MonoBehaviour
 				
 				try {
 					Globals.Db.Open ();
-					DataRow drsito, dr1;
+					DataRow drsito, drDive;
 					try
 					{
-						dr1 = Globals.Db.GetDataRow ("SELECT ID_Sito FROM " + getDiveDbTable (tipoimmersione.GetComponent<Text> ().text) + " WHERE ID = " + selDive.GetComponent<Text> ().text);
-						drsito = Globals.Db.GetDataRow ("SELECT nome_sito, ID_Localita FROM Siti WHERE ID = " + dr1 ["ID_Sito"].ToString ());
+						drDive = Globals.Db.GetDataRow ("SELECT ID_Sito FROM " + getDiveDbTable (tipoimmersione.GetComponent<Text> ().text) + " WHERE ID = " + selDive.GetComponent<Text> ().text);
+						drsito = Globals.Db.GetDataRow ("SELECT nome_sito, ID_Localita FROM Siti WHERE ID = " + drDive ["ID_Sito"].ToString ());
 					}
 					finally
 					{
@@ -159,7 +159,7 @@ public class PrintScreen : MonoBehaviour
 					// The condition tables have one column per language, named by the first word
 					// of the current language (the part before the first space). A language name
 					// without a space would make IndexOf return -1 and Substring throw.
-					string lang = LocalizationManager.CurrentLanguage.ToString ().Substring(0, LocalizationManager.CurrentLanguage.ToString ().IndexOf (" "));
+					string lang = LocalizationManager.CurrentLanguage.Substring(0, LocalizationManager.CurrentLanguage.IndexOf (" "));
 					Globals.Db.Open ();
 					DataRow drMeteo, drCorrente, drVisibilita;
 					try
@@ -178,8 +178,8 @@ public class PrintScreen : MonoBehaviour
 					myTable.borderSize = 1;
 					myTable.borderColor = new pdfColor("4681c7");
 					myTable.tableHeader.addColumn (new pdfTableColumn (getDiveType (tipoimmersione.GetComponent<Text> ().text), predefinedAlignment.csLeft, 250));
-					myTable.tableHeader.addColumn (new pdfTableColumn (nomelocalita.ToString (), predefinedAlignment.csLeft, 250));
-					myTable.tableHeader.addColumn (new pdfTableColumn (nomesito.ToString (), predefinedAlignment.csLeft, 250));
+					myTable.tableHeader.addColumn (new pdfTableColumn (nomelocalita, predefinedAlignment.csLeft, 250));
+					myTable.tableHeader.addColumn (new pdfTableColumn (nomesito, predefinedAlignment.csLeft, 250));
 					myTable.tableHeader.addColumn (new pdfTableColumn (_dataInizio.Day.ToString("00") + "/" + _dataInizio.Month.ToString("00") + "/" + _dataInizio.Year + " " + _dataInizio.Hour.ToString("00") + ":" + _dataInizio.Minute.ToString("00"), predefinedAlignment.csLeft, 250));
 
 					//ARIA RIGA 1
@@ -207,23 +207,23 @@ public class PrintScreen : MonoBehaviour
 					myTable.addRow (acqua2);
 
 					//ARIA RIGA 4
-					pdfTableRow find = myTable.createRow ();
-					find [0].columnValue = ScriptLocalization.Get("SitoTemperaturaAria");
-					find [0].columnAlign = predefinedAlignment.csRight;
-					find [1].columnValue = string.Empty;
+					pdfTableRow meteo = myTable.createRow ();
+					meteo [0].columnValue = ScriptLocalization.Get("SitoTemperaturaAria");
+					meteo [0].columnAlign = predefinedAlignment.csRight;
+					meteo [1].columnValue = string.Empty;
 					// A dot is turned into the culture's decimal separator before parsing, so "18.5"
 					// parses to 18.5 under any culture. A value of 0 or below leaves the cell empty.
 					if (float.TryParse (temperaturaAria.GetComponent<Text> ().text.Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator), out tempAria))
 					{
 						if (tempAria > 0)
 						{
-							find[1].columnValue = tempAria.ToString("N1") + _umTemperatura;
+							meteo[1].columnValue = tempAria.ToString("N1") + _umTemperatura;
 						}
 					}
-					find [2].columnValue = ScriptLocalization.Get("SitoMeteo");
-					find [2].columnAlign = predefinedAlignment.csRight;
-					find [3].columnValue = drMeteo [lang].ToString ();
-					myTable.addRow (find);
+					meteo [2].columnValue = ScriptLocalization.Get("SitoMeteo");
+					meteo [2].columnAlign = predefinedAlignment.csRight;
+					meteo [3].columnValue = drMeteo [lang].ToString ();
+					myTable.addRow (meteo);
 
 					//ACQUA RIGA 5
 					pdfTableRow visab = myTable.createRow ();
@@ -239,8 +239,8 @@ public class PrintScreen : MonoBehaviour
                     // must hold at least two ';'-separated entries, because indexes 0 and 1 are
                     // read.
                     if (
-                        (tipoimmersione.GetComponent<Text>().text.ToString() == "0")||
-                        (tipoimmersione.GetComponent<Text>().text.ToString() == "1")
+                        (tipoimmersione.GetComponent<Text>().text == "0")||
+                        (tipoimmersione.GetComponent<Text>().text == "1")
                     ){
                         string[] mixperc = dr["MixPercOssigenoSerialize"].ToString().Split(';');
                         string[] mixppO2Max = dr["MixPPO2MaxSerialize"].ToString().Split(';');
@@ -248,10 +248,10 @@ public class PrintScreen : MonoBehaviour
                         pdfTableRow Mix1row = myTable.createRow();
                         Mix1row[0].columnValue = "Mix 1 %o2/PPO2";
                         Mix1row[0].columnAlign = predefinedAlignment.csRight;
-                        Mix1row[1].columnValue = mixperc[0].ToString() + "% / " + mixppO2Max[0].ToString();
+                        Mix1row[1].columnValue = mixperc[0] + "% / " + mixppO2Max[0];
                         Mix1row[2].columnValue = "Mix 2 %o2/PPO2";
                         Mix1row[2].columnAlign = predefinedAlignment.csRight;
-                        Mix1row[3].columnValue = mixperc[1].ToString() + "% / " + mixppO2Max[1].ToString();
+                        Mix1row[3].columnValue = mixperc[1] + "% / " + mixppO2Max[1];
                         myTable.addRow(Mix1row);
                     }
 
@@ -342,8 +342,7 @@ public class PrintScreen : MonoBehaviour
 
     private string GetStreamingAssetsPath()
     {
-        string path = Application.streamingAssetsPath;
-        return path;
+        return Application.streamingAssetsPath;
     }
 
     private void NascondiGraficoChiaro()
