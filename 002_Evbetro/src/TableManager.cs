@@ -162,10 +162,10 @@ public class TableManager: MonoBehaviour
     /// </summary>
     private void onLinguaSelectedWithCol(Datum datum, Column column)
     {
-        string ret = "-1";
+        string colIdx = "-1";
         if (column != null)
         {
-            ret = column.idx.ToString();
+            colIdx = column.idx.ToString();
 
             DataRow dr = Globals.DtLingue[int.Parse(datum.uid)];
             GameObject.Find("PanelImpostaLingua").SendMessage("setLingua", System.Convert.ToInt32(dr["ID"].ToString()));
@@ -177,10 +177,10 @@ public class TableManager: MonoBehaviour
     /// </summary>
     private void onSubSelectedWithCol(Datum datum, Column column)
     {
-        string ret = "-1";
+        string colIdx = "-1";
         if (column != null)
         {
-            ret = column.idx.ToString();
+            colIdx = column.idx.ToString();
 
             // lista dei subacquei
             DataRow dr = Globals.DtSubacquei[int.Parse(datum.uid)];
@@ -189,14 +189,14 @@ public class TableManager: MonoBehaviour
             // solo per gli altri subacquei che non siano il subacqueo predefinito!
             if (int.Parse(dr["ID"].ToString()) != 0)
             {
-                if (int.Parse(ret) == 1)
+                if (int.Parse(colIdx) == 1)
                 {
                     // rimozione dell'utente
                     sel.Delete();
                     Subacqueo.fillSubacquei();
                     SetupTableSub(JsonConvert.SerializeObject(Globals.DtSubacquei));
                 }
-                else if (int.Parse(ret) == 0)
+                else if (int.Parse(colIdx) == 0)
                 {
                     // se seleziono una riga della griglia lancio la finestra di modifica delle informazioni anagrafiche del subacqueo
                     PnlAggiungiSubacqueo.SetActive(true);
@@ -217,10 +217,10 @@ public class TableManager: MonoBehaviour
     /// </summary>
     private void onSitoSelectedWithCol(Datum datum, Column column)
     {
-        string ret = "-1";
+        string colIdx = "-1";
         if (column != null)
         {
-            ret = column.idx.ToString();
+            colIdx = column.idx.ToString();
 
             // lista dei Siti
             DataRow dr = Globals.DtSiti[System.Convert.ToInt32(datum.uid)];
@@ -229,7 +229,7 @@ public class TableManager: MonoBehaviour
             // solo per gli altri Siti che non siano il Sito predefinito!
             if (int.Parse(dr["ID"].ToString()) != 0)
             {
-                if (int.Parse(ret) == 1)
+                if (int.Parse(colIdx) == 1)
                 {
                     // rimozione del sito
                     Globals.Db.Open();
@@ -244,7 +244,7 @@ public class TableManager: MonoBehaviour
 
                     SetupTableSiti(JsonConvert.SerializeObject(Globals.DtSiti));
                 }
-                else if (int.Parse(ret) == 0)
+                else if (int.Parse(colIdx) == 0)
                 {
                     PnlAggiungiSito.SetActive(true);
 
