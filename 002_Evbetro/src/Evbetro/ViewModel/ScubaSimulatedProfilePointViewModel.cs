@@ -76,21 +76,21 @@ namespace Evbetro.ViewModel
             get {
                 // A fresh list is built on every get, so repeated reads re-enumerate both stop
                 // sequences.
-                List<StopDive> ss = new List<StopDive>();
+                List<StopDive> stops = new List<StopDive>();
                 if (DecoStop != null)
                 {
-                    ss.AddRange(this.DecoStop);
+                    stops.AddRange(this.DecoStop);
                 }
                 if (DeepStop != null)
                 {
-                    ss.AddRange(this.DeepStop);
+                    stops.AddRange(this.DeepStop);
                 }
 
                 // Deco and deep stops are merged, and the deepest by DepthDmSw is taken, since the
                 // deepest stop is the one reached first on ascent. Returns null when both lists
                 // are null or empty; on equal depths the first in merged order (deco before deep)
                 // is kept.
-                return ss.OrderByDescending(s => s.DepthDmSw).FirstOrDefault();
+                return stops.OrderByDescending(s => s.DepthDmSw).FirstOrDefault();
             }
         }
         public bool IsDiveStopCalculate
