@@ -17,9 +17,9 @@ public class PnlAggiungiLocalita : MonoBehaviour
   {
     Localita localita = new Localita(Globals.Db);
     // SelectedID holds "0" for a new locality or the id of the locality being edited.
-    int num = Convert.ToInt32(GameObject.Find("PanelListaLocalita/SelectedID").GetComponent<Text>().text);
-    if (num != 0)
-      localita = new Localita(num, Globals.Db);
+    int selectedId = Convert.ToInt32(GameObject.Find("PanelListaLocalita/SelectedID").GetComponent<Text>().text);
+    if (selectedId != 0)
+      localita = new Localita(selectedId, Globals.Db);
     localita.msnome_localita = this.InputFieldNomeLocalita.GetComponent<InputField>().text;
     localita.Save();
     this.InputFieldNomeLocalita.GetComponent<InputField>().text = string.Empty;
