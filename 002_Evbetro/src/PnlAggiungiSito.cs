@@ -19,25 +19,25 @@ public class PnlAggiungiSito : MonoBehaviour
     // The text colours are set only when the latitude field is active at Awake.
     if (!this.InputDataLatitudine.activeSelf)
       return;
-    this.InputDataLatitudineText.GetComponent<Text>().color = (Color) new Color32((byte) 50, (byte) 50, (byte) 50, byte.MaxValue);
-    this.InputDataLongitudineText.GetComponent<Text>().color = (Color) new Color32((byte) 50, (byte) 50, (byte) 50, byte.MaxValue);
+    this.InputDataLatitudineText.GetComponent<Text>().color = new Color32(50, 50, 50, byte.MaxValue);
+    this.InputDataLongitudineText.GetComponent<Text>().color = new Color32(50, 50, 50, byte.MaxValue);
   }
 
   public void SaveData()
   {
-    string text1 = this.InputFieldNomeSito.GetComponent<InputField>().text;
+    string nomeSito = this.InputFieldNomeSito.GetComponent<InputField>().text;
     // Dots become commas, so coordinates are stored with a decimal comma whatever the user typed.
-    string text2 = this.InputDataLatitudine.GetComponent<InputField>().text.Replace(".", ",");
-    string text3 = this.InputDataLongitudine.GetComponent<InputField>().text.Replace(".", ",");
+    string latitudine = this.InputDataLatitudine.GetComponent<InputField>().text.Replace(".", ",");
+    string longitudine = this.InputDataLongitudine.GetComponent<InputField>().text.Replace(".", ",");
     Sito sito = new Sito(Globals.Db);
     // SelectedID holds "0" for a new site or the id of the site being edited. Non-numeric text
     // makes Convert.ToInt32 throw FormatException.
-    int num = Convert.ToInt32(GameObject.Find("PanelListaSiti/SelectedID").GetComponent<Text>().text);
-    if (num != 0)
-      sito = new Sito(Convert.ToInt32(num), Globals.Db);
-    sito.msnome_sito = text1;
-    sito.mslatitudine = text2;
-    sito.mslongitudine = text3;
+    int selectedId = Convert.ToInt32(GameObject.Find("PanelListaSiti/SelectedID").GetComponent<Text>().text);
+    if (selectedId != 0)
+      sito = new Sito(selectedId, Globals.Db);
+    sito.msnome_sito = nomeSito;
+    sito.mslatitudine = latitudine;
+    sito.mslongitudine = longitudine;
     sito.Save();
     this.InputFieldNomeSito.GetComponent<InputField>().text = string.Empty;
     // Reset to "0" so the next save creates a new site.
@@ -49,7 +49,7 @@ public class PnlAggiungiSito : MonoBehaviour
     FreeDive.fillFreeDive();
     GaugeDive.fillGaugeDive();
     ScubaDive.fillScubaDive();
-    GameObject.Find("AppManager").SendMessage("SetupTableSiti", (object) JsonConvert.SerializeObject((object) Globals.DtSiti));
+    GameObject.Find("AppManager").SendMessage("SetupTableSiti", JsonConvert.SerializeObject(Globals.DtSiti));
     GameObject.Find("ScrollerController").SendMessage("Reload");
     this.GuiManager.PanelConferma.SetActive(true);
   }
