@@ -20,20 +20,20 @@ public class PnlAggiungiSub : MonoBehaviour
 
   public void SaveData()
   {
-    string str1 = this.InputFieldNomeSub.GetComponent<InputField>().text.ToString();
-    string str2 = this.InputFieldCognomeSub.GetComponent<InputField>().text.ToString();
-    string str3 = this.InputFieldDanID.GetComponent<InputField>().text.ToString();
-    string str4 = this.InputFieldDanPass.GetComponent<InputField>().text.ToString();
+    string nome = this.InputFieldNomeSub.GetComponent<InputField>().text;
+    string cognome = this.InputFieldCognomeSub.GetComponent<InputField>().text;
+    string danId = this.InputFieldDanID.GetComponent<InputField>().text;
+    string danPassword = this.InputFieldDanPass.GetComponent<InputField>().text;
     Subacqueo subacqueo = new Subacqueo(Globals.Db);
     // SelectedID "0" means a new diver, and any other value is the id being edited. Non-numeric
     // text makes Convert.ToInt32 throw FormatException.
-    int num = Convert.ToInt32(GameObject.Find("PanelListaSubacquei/SelectedID").GetComponent<Text>().text);
-    if (num != 0)
-      subacqueo = new Subacqueo(Convert.ToInt32(num), Globals.Db);
-    subacqueo.msnome = str1;
-    subacqueo.mscognome = str2;
-    subacqueo.msDan_ID = str3;
-    subacqueo.msDan_Password = str4;
+    int selectedId = Convert.ToInt32(GameObject.Find("PanelListaSubacquei/SelectedID").GetComponent<Text>().text);
+    if (selectedId != 0)
+      subacqueo = new Subacqueo(selectedId, Globals.Db);
+    subacqueo.msnome = nome;
+    subacqueo.mscognome = cognome;
+    subacqueo.msDan_ID = danId;
+    subacqueo.msDan_Password = danPassword;
     subacqueo.Save();
     // Fields are cleared by scene name through GameObject.Find, not through the assigned
     // references. Each name must exist in the scene, or Find returns null.
@@ -48,7 +48,7 @@ public class PnlAggiungiSub : MonoBehaviour
     FreeDive.fillFreeDive();
     GaugeDive.fillGaugeDive();
     ScubaDive.fillScubaDive();
-    GameObject.Find("AppManager").SendMessage("SetupTableSub", (object) JsonConvert.SerializeObject((object) Globals.DtSubacquei));
+    GameObject.Find("AppManager").SendMessage("SetupTableSub", JsonConvert.SerializeObject(Globals.DtSubacquei));
     GameObject.Find("ScrollerController").SendMessage("Reload");
     this.GuiManager.PanelConferma.SetActive(true);
   }
