@@ -7,6 +7,7 @@ using UnityEngine.UI;
 using Evbetro;
 using Evbetro.Data;
 using Evbetro.Algo;
+using Evbetro.IrdaApi.Frame;
 using Dalsavex.Data;
 using LORMETRO.Widgets.Table;
 using Newtonsoft.Json;
@@ -78,12 +79,12 @@ public class PnlBottom : MonoBehaviour {
                 // Each row's uid is its index in the source table. The selection handler parses it
                 // back to index Globals.DtSubacquei, so both must keep the same row order between
                 // opening the list and picking a row.
-                Datum datum1 = Datum.Body(i.ToString());
+                Datum datum = Datum.Body(i.ToString());
                 // Add the value into the row.
-                datum1.elements.Add(dtt.Rows[i]["nome"].ToString());
+                datum.elements.Add(dtt.Rows[i]["nome"].ToString());
                 
                 // Add row into the table.
-                tableSub.data.Add(datum1, true);
+                tableSub.data.Add(datum, true);
             }
         }
         // Start table rendering.
@@ -236,7 +237,7 @@ public class PnlBottom : MonoBehaviour {
             // branches assign the same fields.
             switch (_diveType)
             {
-                case 2:
+                case (int)DiveTypes.Free:
                     Evbetro.Data.FreeDive cdF = new FreeDive(selectedDiveId, Globals.Db);
                     if (PnlPuntoImmersione.activeInHierarchy) {
                         cdF.mnCurrent = dropDownCorrente;
@@ -246,18 +247,18 @@ public class PnlBottom : MonoBehaviour {
                         // temperature untouched.
                         if (inputTempAria != String.Empty)
                         {
-                            float m =0;
-                            if (float.TryParse(inputTempAria, out m))
+                            float tempAria = 0;
+                            if (float.TryParse(inputTempAria, out tempAria))
                             {
                                 // With mnUM equal to 1 the entry is taken as Fahrenheit and passed
                                 // through FahrenheitToCelsius before storing.
-                                if (Globals.ApplicationPreference.mnUM == 1)
+                                if (Globals.ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
                                 {
-                                    cdF.mnAirTemperature = Evbetro.Converter.TemperatureConverter.FahrenheitToCelsius(m);
+                                    cdF.mnAirTemperature = Evbetro.Converter.TemperatureConverter.FahrenheitToCelsius(tempAria);
                                 }
                                 else
                                 {
-                                    cdF.mnAirTemperature = m;
+                                    cdF.mnAirTemperature = tempAria;
                                 }
                             }
                         }
@@ -270,18 +271,18 @@ public class PnlBottom : MonoBehaviour {
                         cdF.mnID_Sito = id_sito;
                     }
                     if (PnlGenerale.activeInHierarchy) {
-                        cdF.msNomeSub = (((object)If_NomeSub.GetComponent<InputField>().text)).ToString();
-                        cdF.msDiveStart = ((object)pnlGenerale_diveStart).ToString();
+                        cdF.msNomeSub = If_NomeSub.GetComponent<InputField>().text;
+                        cdF.msDiveStart = pnlGenerale_diveStart;
                         cdF.mnID_Subacqueo = id_sub;
                     }
                     if (PnlNote.activeInHierarchy)
                     {
-                        cdF.msNote = ((object)pnlNote_note).ToString();
+                        cdF.msNote = pnlNote_note;
                     }
                     cdF.Save();
 
                     break;
-                case 3:
+                case (int)DiveTypes.Gauge:
                     Evbetro.Data.GaugeDive cdG = new GaugeDive(selectedDiveId, Globals.Db);
                     if (PnlPuntoImmersione.activeInHierarchy) {
                         cdG.mnCurrent = dropDownCorrente;
@@ -289,16 +290,16 @@ public class PnlBottom : MonoBehaviour {
                         cdG.mnWeather = dropDownMeteo;
                         if (inputTempAria != String.Empty)
                         {
-                            float m = 0;
-                            if (float.TryParse(inputTempAria, out m))
+                            float tempAria = 0;
+                            if (float.TryParse(inputTempAria, out tempAria))
                             {
-                                if (Globals.ApplicationPreference.mnUM == 1)
+                                if (Globals.ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
                                 {
-                                    cdG.mnAirTemperature = Evbetro.Converter.TemperatureConverter.FahrenheitToCelsius(m);
+                                    cdG.mnAirTemperature = Evbetro.Converter.TemperatureConverter.FahrenheitToCelsius(tempAria);
                                 }
                                 else
                                 {
-                                    cdG.mnAirTemperature = m;
+                                    cdG.mnAirTemperature = tempAria;
                                 }
                             }
                         }
@@ -309,14 +310,14 @@ public class PnlBottom : MonoBehaviour {
                         cdG.mnID_Sito = id_sito;
                     }
                     if (PnlGenerale.activeInHierarchy) {
-                        cdG.msNomeSub = (((object)If_NomeSub.GetComponent<InputField>().text)).ToString();
-                        cdG.msDiveStart = ((object)pnlGenerale_diveStart).ToString();
+                        cdG.msNomeSub = If_NomeSub.GetComponent<InputField>().text;
+                        cdG.msDiveStart = pnlGenerale_diveStart;
                         cdG.mnID_Subacqueo = id_sub;
                     }
                         
                     if (PnlNote.activeInHierarchy)
                     {
-                        cdG.msNote = ((object)pnlNote_note).ToString();
+                        cdG.msNote = pnlNote_note;
                     }
                     cdG.Save();
                     break;
@@ -328,16 +329,16 @@ public class PnlBottom : MonoBehaviour {
                         cdS.mnWeather = dropDownMeteo;
                         if (inputTempAria != String.Empty)
                         {
-                            float m = 0;
-                            if (float.TryParse(inputTempAria, out m))
+                            float tempAria = 0;
+                            if (float.TryParse(inputTempAria, out tempAria))
                             {
-                                if (Globals.ApplicationPreference.mnUM == 1)
+                                if (Globals.ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
                                 {
-                                    cdS.mnAirTemperature = Evbetro.Converter.TemperatureConverter.FahrenheitToCelsius(m);
+                                    cdS.mnAirTemperature = Evbetro.Converter.TemperatureConverter.FahrenheitToCelsius(tempAria);
                                 }
                                 else
                                 {
-                                    cdS.mnAirTemperature = m;
+                                    cdS.mnAirTemperature = tempAria;
                                 }
                             }
                         }
@@ -348,14 +349,14 @@ public class PnlBottom : MonoBehaviour {
                         cdS.mnID_Sito = id_sito;
                     }
                     if (PnlGenerale.activeInHierarchy) {
-                        cdS.msNomeSub = (((object)If_NomeSub.GetComponent<InputField>().text)).ToString();
-                        cdS.msDiveStart = ((object)pnlGenerale_diveStart).ToString();
+                        cdS.msNomeSub = If_NomeSub.GetComponent<InputField>().text;
+                        cdS.msDiveStart = pnlGenerale_diveStart;
                         cdS.mnID_Subacqueo = id_sub;
                     }
                         
                     if (PnlNote.activeInHierarchy)
                     {
-                        cdS.msNote = ((object)pnlNote_note).ToString();
+                        cdS.msNote = pnlNote_note;
                     }
                     cdS.Save();
                     break;
@@ -401,7 +402,7 @@ public class PnlBottom : MonoBehaviour {
         user.dan_password = "<dan-password>";
         dive.computercode = "BB01";
         dive.startime = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
-        int value =1;
+        int test = 1;
         dive.divetype = 2; // 1=Scuba, 2=Freedive, 3 = Gauge
         gass.id = 1;
         gass.o2 = 18;
@@ -411,15 +412,15 @@ public class PnlBottom : MonoBehaviour {
         gassList.Add(gass);
         dive.gasswitches = gassList.ToArray();
         int k;
-        float j = 0;
-        var userList = new List<Profile>();
+        float depth = 0;
+        var profileList = new List<Profile>();
         // One sample every 20 s from 0 to 2400 s gives 121 samples. Depth climbs by 1 per sample
         // to 60 at 1200 s and falls back to 0 at 2400 s.
         for (k = 0; k <= 2400; k += 20)
         {
             Profile profile = new Profile();
             profile.time = k;
-            profile.depth = j;
+            profile.depth = depth;
             profile.temperature = 16;
             // Only the first sample names the gas switch and its ppO2.
             if (k == 0)
@@ -427,17 +428,17 @@ public class PnlBottom : MonoBehaviour {
                 profile.gasswitch_id = 1;
                 profile.ppo2 = 1.3f;
             }
-            userList.Add(profile);
-            if (k < 1200) j += 1;
-            else j -= 1;
+            profileList.Add(profile);
+            if (k < 1200) depth += 1;
+            else depth -= 1;
         }
-        dive.profile = userList.ToArray();
+        dive.profile = profileList.ToArray();
         string sessionID = "<session-id>";
 
         try
         {
-            ApiControllerService test4 = new ApiControllerService();
-            string risposta = test4.uploadDive(user, sessionID, dive, value);
+            ApiControllerService service = new ApiControllerService();
+            string risposta = service.uploadDive(user, sessionID, dive, test);
             Debug.Log("PRIMO " + risposta);
         }
         catch (Exception e)
