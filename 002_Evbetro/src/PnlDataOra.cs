@@ -41,8 +41,8 @@ public class PnlDataOra : MonoBehaviour {
             yield return _irda.ReadDataTime();
             if (coRoutine.ReturnVal is System.Exception)
             {
-                var Exception = coRoutine.ReturnVal as Exception;
-                Debug.Log(Exception.Message + " Impossibile leggere data e ora");
+                var e = coRoutine.ReturnVal as Exception;
+                Debug.Log(e.Message + " Impossibile leggere data e ora");
                 yield return null;
                 yield break;
             }
@@ -79,8 +79,8 @@ public class PnlDataOra : MonoBehaviour {
             // A failed call shows the connect prompt instead of a sync message.
             if (coRoutine.ReturnVal is System.Exception)
             {
-                var Exception = coRoutine.ReturnVal as Exception;
-                Debug.Log(Exception.Message + " Impossibile scrivere data e ora");
+                var e = coRoutine.ReturnVal as Exception;
+                Debug.Log(e.Message + " Impossibile scrivere data e ora");
                 GameObject.Find("StatusText").GetComponent<Text>().text = ScriptLocalization.Get("CollegareUnDispositivo");
                 yield return null;
                 yield break;
