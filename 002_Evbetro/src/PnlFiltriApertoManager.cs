@@ -59,16 +59,16 @@ public class PnlFiltriApertoManager : MonoBehaviour
 
     private void fillDropdown()
     {
-        Dropdown d = GameObject.Find("DropdownPuntoImmersione").GetComponent<Dropdown>();
-        d.options.Clear();
+        Dropdown dropdown = GameObject.Find("DropdownPuntoImmersione").GetComponent<Dropdown>();
+        dropdown.options.Clear();
         foreach (Dalsavex.Data.DataRow dr in Evbetro.Globals.DtSiti.Rows)
         {
-            d.options.Add(new Dropdown.OptionData() { text = dr["nome_sito"].ToString() });
+            dropdown.options.Add(new Dropdown.OptionData() { text = dr["nome_sito"].ToString() });
         }
         // Dropdown ignores being set to its current value, so stepping through 1 forces the
         // caption to refresh at option 0 after the list is rebuilt.
-        d.value = 1;
-        d.value = 0;
+        dropdown.value = 1;
+        dropdown.value = 0;
     }
     public void ApplicaFiltriClick()
     {
