@@ -23,7 +23,7 @@ public class PnlImpostaUM : MonoBehaviour {
         // The stored int is cast straight to the enum, so it must match UmSystemType values.
         _um = (UmSystemType)Globals.ApplicationPreference.mnUM;
         try {
-            if ((int)_um == (int)UmSystemType.MetricSystem) {
+            if (_um == UmSystemType.MetricSystem) {
                 ToggleMetriche.GetComponent<Toggle>().isOn = true;
                 ToggleImperiali.GetComponent<Toggle>().isOn = false;
             } else {
