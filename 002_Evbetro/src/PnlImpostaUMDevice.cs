@@ -36,7 +36,7 @@ public class PnlImpostaUMDevice : MonoBehaviour {
     /// </summary>
     IEnumerator CrtRead() {
         irda = IRDAManager.Instance;
-        IrdaResult<UMSystemType> umFormat = new IrdaResult<UMSystemType>(ErrorCodeType.GenericError);
+        IrdaResult<UMSystemType> umResult = new IrdaResult<UMSystemType>(ErrorCodeType.GenericError);
 
         yield return irda.ReadUMSystem();
 
@@ -47,9 +47,9 @@ public class PnlImpostaUMDevice : MonoBehaviour {
             yield return null;
             yield break;
         } else if (CoRoutine.ReturnVal is IrdaResult<UMSystemType>) {
-            umFormat = (IrdaResult<UMSystemType>)CoRoutine.ReturnVal;
+            umResult = (IrdaResult<UMSystemType>)CoRoutine.ReturnVal;
 
-            UMSystemType umformat = umFormat.Data;
+            UMSystemType umformat = umResult.Data;
 
             if (Globals.isDebug) {
                 Debug.Log("---- LETTURA UM DISPOSITIVO " + umformat);
