@@ -56,26 +56,26 @@ public class PnlPuntoImmersione : MonoBehaviour {
         Globals.Db.Close();
 
         for (int i = 0; i < outMeteoTable.Rows.Count; i++) {
-            Dropdown.OptionData tmpOptionData1 = new Dropdown.OptionData();
-            tmpOptionData1.text = outMeteoTable[i][languageDecription].ToString();
+            Dropdown.OptionData optionData = new Dropdown.OptionData();
+            optionData.text = outMeteoTable[i][languageDecription].ToString();
             if (_SelectMeteo != null) {
-                _SelectMeteo.options.Add(tmpOptionData1);
+                _SelectMeteo.options.Add(optionData);
             }
         }
 
         for (int i = 0; i < outVisibilitaTable.Rows.Count; i++) {
-            Dropdown.OptionData tmpOptionData2 = new Dropdown.OptionData();
-            tmpOptionData2.text = outVisibilitaTable[i][languageDecription].ToString();
+            Dropdown.OptionData optionData = new Dropdown.OptionData();
+            optionData.text = outVisibilitaTable[i][languageDecription].ToString();
             if (_SelectVisibilita != null) {
-                _SelectVisibilita.options.Add(tmpOptionData2);
+                _SelectVisibilita.options.Add(optionData);
             }
         }
 
         for (int i = 0; i < outCorrenteTable.Rows.Count; i++) {
-            Dropdown.OptionData tmpOptionData3 = new Dropdown.OptionData();
-            tmpOptionData3.text = outCorrenteTable[i][languageDecription].ToString();
+            Dropdown.OptionData optionData = new Dropdown.OptionData();
+            optionData.text = outCorrenteTable[i][languageDecription].ToString();
             if (_SelectCorrente != null) {
-                _SelectCorrente.options.Add(tmpOptionData3);
+                _SelectCorrente.options.Add(optionData);
             }
         }
     }
