@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using Evbetro;
 using Evbetro.Data;
 using Evbetro.Algo;
-using Evbetro.IrdaApi.Frame;
 using Dalsavex.Data;
 using LORMETRO.Widgets.Table;
 using Newtonsoft.Json;
@@ -237,7 +236,7 @@ public class PnlBottom : MonoBehaviour {
             // branches assign the same fields.
             switch (_diveType)
             {
-                case (int)DiveTypes.Free:
+                case 2:
                     Evbetro.Data.FreeDive cdF = new FreeDive(selectedDiveId, Globals.Db);
                     if (PnlPuntoImmersione.activeInHierarchy) {
                         cdF.mnCurrent = dropDownCorrente;
@@ -282,7 +281,7 @@ public class PnlBottom : MonoBehaviour {
                     cdF.Save();
 
                     break;
-                case (int)DiveTypes.Gauge:
+                case 3:
                     Evbetro.Data.GaugeDive cdG = new GaugeDive(selectedDiveId, Globals.Db);
                     if (PnlPuntoImmersione.activeInHierarchy) {
                         cdG.mnCurrent = dropDownCorrente;

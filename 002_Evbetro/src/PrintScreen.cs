@@ -53,7 +53,7 @@ public class PrintScreen : MonoBehaviour
     public void print()
     {
         // Units follow the current setting on every print: imperial when mnUM is 1, else metric.
-        bool imperial = Globals.ApplicationPreference.mnUM == 1;
+        bool imperial = Globals.ApplicationPreference.mnUM == (int)Evbetro.Data.UmSystemType.ImperialSystem;
         _umDistanza = imperial ? " ft" : " m";
         _umTemperatura = imperial ? " °F" : " °C";
         if (!Directory.Exists (Path.Combine (Globals.LocalFolder, "pdf"))) {

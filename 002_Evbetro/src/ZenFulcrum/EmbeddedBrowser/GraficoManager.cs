@@ -133,7 +133,7 @@ namespace ZenFulcrum.EmbeddedBrowser
         {
             this._umDistanza = " m";
             this._umTemperatura = " °C";
-            if (Evbetro.Globals.ApplicationPreference.mnUM == 1)
+            if (Evbetro.Globals.ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
             {
                 this._umDistanza = " ft";
                 this._umTemperatura = " °F";
@@ -153,7 +153,7 @@ namespace ZenFulcrum.EmbeddedBrowser
             _umDistanza = " m";
             _umTemperatura = " °C";
 
-            if (Evbetro.Globals.ApplicationPreference.mnUM == 1)
+            if (Evbetro.Globals.ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
             {
                 _umDistanza = " ft";
                 _umTemperatura = " °F";
@@ -236,7 +236,7 @@ namespace ZenFulcrum.EmbeddedBrowser
             }
             this._umDistanza = " m";
             this._umTemperatura = " °C";
-            if (Evbetro.Globals.ApplicationPreference.mnUM == 1)
+            if (Evbetro.Globals.ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
             {
                 this._umDistanza = " ft";
                 this._umTemperatura = " °F";
@@ -479,7 +479,7 @@ namespace ZenFulcrum.EmbeddedBrowser
                     string strValue = _dtDetails[elemento_massimo]["Depth"].ToString();
                     // Depth is stored in metres; the converter takes decimetres (hence ×10) and
                     // returns feet.
-                    if (Evbetro.Globals.ApplicationPreference.mnUM == 1)
+                    if (Evbetro.Globals.ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
                         strValue = Evbetro.Converter.DmSwToUMConverter.Instance.Convert((float.Parse(_dtDetails[elemento_massimo]["Depth"].ToString()) * 10).ToString(), null).ToString();
                     // Commas are replaced with dots so values formatted with a comma decimal
                     // separator still come through as numbers in the chart JSON.
@@ -548,7 +548,7 @@ namespace ZenFulcrum.EmbeddedBrowser
                 this._lblVelocitaDiscesa.GetComponent<Text>().text = calcolaVDiscesa(this._dtDetails, (prof_max * 10).ToString(), this._elencoTuffi[this._selectedtDive].mnStartIndex, this._elencoTuffi[this._selectedtDive].mnEndIndex - 2);
                 this._lblVelocitaRisalita.GetComponent<Text>().text = calcolaVRisalita(this._dtDetails, (prof_max * 10).ToString(), this._elencoTuffi[this._selectedtDive].mnStartIndex, this._elencoTuffi[this._selectedtDive].mnEndIndex - 2);
                 this._lblProfonditaMax.GetComponent<Text>().text = prof_max.ToString("N1") + this._umDistanza;
-                if (Evbetro.Globals.ApplicationPreference.mnUM == 1)
+                if (Evbetro.Globals.ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
                 {
                     this._lblProfonditaMax.GetComponent<Text>().text = Convert.ToDouble(Evbetro.Converter.DmSwToUMConverter.Instance.Convert((prof_max * 10).ToString(), null)).ToString("N0") + this._umDistanza;
                 }
@@ -566,7 +566,7 @@ namespace ZenFulcrum.EmbeddedBrowser
             // below the deepest point.
             float tDown = float.Parse(_drTMin["TMin"].ToString()) - 3;
 			float pUp = float.Parse(_drPMax["PMax"].ToString()) + 5;
-            if (Evbetro.Globals.ApplicationPreference.mnUM == 1)
+            if (Evbetro.Globals.ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
             {
                 pUp = float.Parse(Evbetro.Converter.DmSwToUMConverter.Instance.Convert((pUp * 10).ToString(), null).ToString());
             }
@@ -641,7 +641,7 @@ namespace ZenFulcrum.EmbeddedBrowser
             this.OraInizio.GetComponent<Paroxe.SuperCalendar.Calendar>().DateTime = dataInizio;
             this.Durata.GetComponent<Text>().text = durataTuffo.ToString();
             this.ProfonditaMax.GetComponent<Text>().text = float.Parse(_drPMax["PMax"].ToString()).ToString("N1") + this._umDistanza;
-            if (Evbetro.Globals.ApplicationPreference.mnUM == 1)
+            if (Evbetro.Globals.ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
             {
                 this.ProfonditaMax.GetComponent<Text>().text = float.Parse(Evbetro.Converter.DmSwToUMConverter.Instance.Convert((float.Parse(_drPMax["PMax"].ToString()) * 10), null).ToString()).ToString("N1") + this._umDistanza;
             }
@@ -802,7 +802,7 @@ namespace ZenFulcrum.EmbeddedBrowser
                 TimeSpan elapseDettaglio;
                 elapseDettaglio = TimeSpan.FromSeconds(double.Parse(currentRow["ElapsedSeconds"].ToString()));
 
-                if (Evbetro.Globals.ApplicationPreference.mnUM == 1)
+                if (Evbetro.Globals.ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
                 {
                     _lblProfondita.GetComponent<Text>().text = (Convert.ToDouble(Evbetro.Converter.DmSwToUMConverter.Instance.Convert((float.Parse(currentRow["Depth"].ToString()) * 10).ToString(), null))).ToString("N0") + this._umDistanza;
                 }
@@ -836,7 +836,7 @@ namespace ZenFulcrum.EmbeddedBrowser
                             if (_profilePoints.ElementAt(index).DeepStop.Count() > 0)
                             {
                                 _lblProssimaSostaProfonda.GetComponent<Text>().text = ((decimal.Parse(_profilePoints.ElementAt(index).DeepStop.First().DepthMtSw.ToString())).ToString("N0")) + this._umDistanza + " - " + _profilePoints.ElementAt(index).DeepStop.First().StopTime.TotalMinutes.ToString("N0") + " min.";
-                                if (Evbetro.Globals.ApplicationPreference.mnUM == 1)
+                                if (Evbetro.Globals.ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
                                 {
                                     _lblProssimaSostaProfonda.GetComponent<Text>().text = ((decimal.Parse(_profilePoints.ElementAt(index).DeepStop.First().DepthFootSw.ToString())).ToString("N0")) + this._umDistanza + " - " + _profilePoints.ElementAt(index).DeepStop.First().StopTime.TotalMinutes.ToString("N0") + " min.";
                                 }
@@ -848,7 +848,7 @@ namespace ZenFulcrum.EmbeddedBrowser
                             if (_profilePoints.ElementAt(index).DecoStop.Count() > 0)
                             {
                                 _lblProssimaSosta.GetComponent<Text>().text = (decimal.Parse(_profilePoints.ElementAt(index).DecoStop.First().DepthMtSw.ToString())).ToString("N0") + this._umDistanza + " - " + _profilePoints.ElementAt(index).DecoStop.First().StopTime.TotalMinutes.ToString("N0") + " min.";
-                                if (Evbetro.Globals.ApplicationPreference.mnUM == 1)
+                                if (Evbetro.Globals.ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
                                 {
                                     _lblProssimaSosta.GetComponent<Text>().text = (decimal.Parse(_profilePoints.ElementAt(index).DecoStop.First().DepthFootSw.ToString())).ToString("N0") + this._umDistanza + " - " + _profilePoints.ElementAt(index).DecoStop.First().StopTime.TotalMinutes.ToString("N0") + " min.";
                                 }
@@ -876,7 +876,7 @@ namespace ZenFulcrum.EmbeddedBrowser
                             if (_profilePoints.ElementAt(index).DeepStop.Count() > 0)
                             {
                                 _lblProssimaSostaProfonda.GetComponent<Text>().text = ((decimal.Parse(_profilePoints.ElementAt(index).DeepStop.First().DepthMtSw.ToString())).ToString("N0")) + this._umDistanza + " - " + _profilePoints.ElementAt(index).DeepStop.First().StopTime.TotalMinutes.ToString("N0") + " min.";
-                                if (Evbetro.Globals.ApplicationPreference.mnUM == 1)
+                                if (Evbetro.Globals.ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
                                 {
                                     _lblProssimaSostaProfonda.GetComponent<Text>().text = ((decimal.Parse(_profilePoints.ElementAt(index).DeepStop.First().DepthFootSw.ToString())).ToString("N0")) + this._umDistanza + " - " + _profilePoints.ElementAt(index).DeepStop.First().StopTime.TotalMinutes.ToString("N0") + " min.";
                                 }
@@ -888,7 +888,7 @@ namespace ZenFulcrum.EmbeddedBrowser
                             if (_profilePoints.ElementAt(index).DecoStop.Count() > 0)
                             {
                                 _lblProssimaSosta.GetComponent<Text>().text = (decimal.Parse(_profilePoints.ElementAt(index).DecoStop.First().DepthMtSw.ToString())).ToString("N0") + this._umDistanza + " - " + _profilePoints.ElementAt(index).DecoStop.First().StopTime.TotalMinutes.ToString("N0") + " min.";
-                                if (Evbetro.Globals.ApplicationPreference.mnUM == 1)
+                                if (Evbetro.Globals.ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
                                 {
                                     _lblProssimaSosta.GetComponent<Text>().text = (decimal.Parse(_profilePoints.ElementAt(index).DecoStop.First().DepthFootSw.ToString())).ToString("N0") + this._umDistanza + " - " + _profilePoints.ElementAt(index).DecoStop.First().StopTime.TotalMinutes.ToString("N0") + " min.";
                                 }
@@ -988,7 +988,7 @@ namespace ZenFulcrum.EmbeddedBrowser
                 dA = dA - 2;
             t_discesa = TimeSpan.FromSeconds(dP - dA);
             float depth = (float.Parse(prof_max_dm) / 10);
-            if (Evbetro.Globals.ApplicationPreference.mnUM == 1)
+            if (Evbetro.Globals.ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
             {
                 // In imperial mode the decimetre value is used as it is and the speed is converted
                 // at the end.
@@ -1000,7 +1000,7 @@ namespace ZenFulcrum.EmbeddedBrowser
             float speedPerMinute = speed * 60;
 
             string avgDown = speedPerMinute.ToString("N0");
-            if (Evbetro.Globals.ApplicationPreference.mnUM == 1)
+            if (Evbetro.Globals.ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
             {
                 avgDown = Evbetro.Converter.DmSwToUMConverter.Instance.Convert(Math.Round(decimal.Parse(avgDown), 0), null).ToString();
             }
@@ -1027,7 +1027,7 @@ namespace ZenFulcrum.EmbeddedBrowser
             }
             t_risalita = TimeSpan.FromSeconds(dP - dA);
             float depth = (float.Parse(prof_max_dm) / 10);
-            if (Evbetro.Globals.ApplicationPreference.mnUM == 1)
+            if (Evbetro.Globals.ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
             {
                 depth = (float.Parse(prof_max_dm));
             }
@@ -1035,7 +1035,7 @@ namespace ZenFulcrum.EmbeddedBrowser
             float speedPerMinute = speed * 60;
 
             string avgUp = speedPerMinute.ToString("N0");
-            if (Evbetro.Globals.ApplicationPreference.mnUM == 1)
+            if (Evbetro.Globals.ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
             {
                 avgUp = Evbetro.Converter.DmSwToUMConverter.Instance.Convert(Math.Round(decimal.Parse(avgUp),0), null).ToString();
             }
@@ -1071,7 +1071,7 @@ namespace ZenFulcrum.EmbeddedBrowser
 
                 AlgoSetup setup = new AlgoSetup()
                 {
-                    UmSystem = Evbetro.Globals.ApplicationPreference.mnUM == 0 ? AlgoUmSystemType.MetricSystem : AlgoUmSystemType.ImperialSystem,
+                    UmSystem = Evbetro.Globals.ApplicationPreference.mnUM == (int)UmSystemType.MetricSystem ? AlgoUmSystemType.MetricSystem : AlgoUmSystemType.ImperialSystem,
                     Altitude = (LvlAltitude)dive.mnLvlAltitudine,
                     SafetyFactor = (LvlSafetyFactor)dive.mnLvlSafetyFactor,
                     DeepStopEnabled = dive.mnDeepStopEnabled == 1 ? true : false,
@@ -1095,7 +1095,7 @@ namespace ZenFulcrum.EmbeddedBrowser
                 AlgoManager algo = new AlgoManager(setup);
                 ScubaSimulatedProfilePointViewModel point;
                 AlgoStatus status = algo.GetStatus();
-                UmSystemType um = Evbetro.Globals.ApplicationPreference.mnUM == 0 ? UmSystemType.MetricSystem : UmSystemType.ImperialSystem;
+                UmSystemType um = Evbetro.Globals.ApplicationPreference.mnUM == (int)UmSystemType.MetricSystem ? UmSystemType.MetricSystem : UmSystemType.ImperialSystem;
                 
                 point = new ScubaSimulatedProfilePointViewModel(
                     (int)(float.Parse(this._dtDetails[0]["Depth"].ToString()) * 10),
